@@ -1,0 +1,46 @@
+using System.Collections;
+
+using UnityEngine;
+
+
+public class CreamTool : ScribbleTool {
+    private bool m_isCream;
+	
+	protected override void Start() {
+        base.Start();
+        m_OnToolEnd.AddListener(OnToolEnd);
+        m_OnToolStart.AddListener(OnToolStart);
+    }
+
+    private void OnToolEnd() {
+        m_isCream = false;
+        StopCoroutine(FadeOut());
+        StartCoroutine(FadeOut());
+    }
+
+    private void OnToolStart() {
+        if (painterCanvas.isInited) {
+            m_isCream = true;
+            StopCoroutine(FadeOut());
+            painterCanvas.ResetCanvas();
+            painterCanvas.canvasAlpha = 1;
+        }
+    }
+
+    private IEnumerator FadeOut() {
+        if(painterCanvas.isInited) {
+            for(int i = 0; i < 100; i++) {
+                if(painterCanvas.canvasAlpha > 1.0f-i*0.01f) {
+                    if(m_isCream)
+                        break;
+                    painterCanvas.canvasAlpha = 1.0f-i*0.01f;
+                    yield return new WaitForEndOfFrame();
+                }
+            }
+        }
+    }
+
+    public override void ResetStatus() {
+        DisableCurrentScribbleTool();
+    }
+}
