@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>What a scene holds for every test: a fresh player, a main camera and a canvas.</summary>
+public static class TestScene
+{
+    public static GameObject canvas;
+
+    public static void Reset()
+    {
+        Host.Reset();
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+        GameObject cameraObject = new GameObject("Main Camera", typeof(Camera));
+        cameraObject.tag = "MainCamera";
+        canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
+        canvas.tag = "Canvas";
+    }
+
+    /// <summary>Adds a component on a new inactive object, lets the caller wire it as the scene would, then activates it.</summary>
+    public static T Create<T>(string name, Action<T> wire = null, Transform parent = null) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        if (parent != null) go.transform.SetParent(parent, false);
+        T c = go.AddComponent<T>();
+        if (wire != null) wire(c);
+        go.SetActive(true);
+        return c;
+    }
+}
