@@ -27,6 +27,7 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1f;
         public bool loop;
+        public bool playOnAwake = true;
 
         /// <summary>True from Play until Stop, or until the clip's length has passed (unscaled time) when not looping.</summary>
         public bool isPlaying

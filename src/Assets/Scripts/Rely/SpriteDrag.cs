@@ -37,7 +37,7 @@ public class SpriteDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
 		m_backTween.Kill();
 		m_backTween = null;
 		m_isDragging = true;
-		m_dragOffset = dragTarget.position - ScreenToWorld(eventData.position);
+		m_dragOffset = dragTarget.position - ScreenToWorld(eventData.pressPosition);
 		if(OnBeginDragAction != null){
 			OnBeginDragAction(this);
 		}
@@ -45,7 +45,12 @@ public class SpriteDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
 
 	public void OnDrag(PointerEventData eventData)
 	{
-		if(!m_isDragging || !canDrag || !isActiveAndEnabled) return;
+		if(!m_isDragging) return;
+		// 拖动中被禁用：这次拖动作废
+		if(!canDrag || !isActiveAndEnabled){
+			m_isDragging = false;
+			return;
+		}
 		
 		dragTarget.position = ScreenToWorld(eventData.position) + m_dragOffset;
 		if(OnDragAction != null){

@@ -20,7 +20,6 @@ public class BaseTool : MonoBehaviour, IPointerClickHandler {
 
     [Header("Sound Effect")]
     public AudioClip dragingToolSound;
-    public string startDragSoundPath;
     public string dragingToolSoundPath;
 
     [Header("Unlock Setting")]
@@ -94,9 +93,6 @@ public class BaseTool : MonoBehaviour, IPointerClickHandler {
             draggingTip.SetActive(true);
         }
 
-        if(!string.IsNullOrEmpty(startDragSoundPath)) {
-            AudioManager.Instance.PlaySoundEffect(startDragSoundPath);
-        }
         if(!string.IsNullOrEmpty(dragingToolSoundPath)) {
             AudioManager.Instance.PlayMusic(dragingToolSoundPath, 1, true);
         }
@@ -111,7 +107,7 @@ public class BaseTool : MonoBehaviour, IPointerClickHandler {
 
     protected virtual void OnDragToolEnd(UGUIDrag drag, PointerEventData eventData) {
         HideDraggingTip();
-        if(!string.IsNullOrEmpty(dragingToolSoundPath) && AudioManager.Instance) {
+        if(!string.IsNullOrEmpty(dragingToolSoundPath)) {
             AudioManager.Instance.StopMusicByPath(dragingToolSoundPath);
         }
     }
@@ -136,7 +132,7 @@ public class BaseTool : MonoBehaviour, IPointerClickHandler {
         }
     }
 
-    public void SetDragEnable(bool enable) {
+    public void SetDragEnable(bool enable = true) {
         if(m_drag) {
             m_drag.canDrag = enable && !m_isLocked;
         }

@@ -53,7 +53,7 @@ public class UGUIDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDrag
         m_backTween.Kill();
         m_backTween = null;
         m_isDragging = true;
-        m_dragOffset = dragTarget.position - ScreenToWorld(eventData.position);
+        m_dragOffset = dragTarget.position - ScreenToWorld(eventData.pressPosition);
 
         if(OnBeginDragAction != null) {
             OnBeginDragAction(this, eventData);
@@ -61,7 +61,12 @@ public class UGUIDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDrag
     }
 
     public void OnDrag(PointerEventData eventData) {
-        if(!m_isDragging || !canDrag || !isActiveAndEnabled) return;
+        if(!m_isDragging) return;
+        // 拖动中被禁用：这次拖动作废（工具可能正被动画移走）
+        if(!canDrag || !isActiveAndEnabled) {
+            m_isDragging = false;
+            return;
+        }
 
         dragTarget.position = ScreenToWorld(eventData.position) + m_dragOffset;
         if(OnDragAction != null) {
