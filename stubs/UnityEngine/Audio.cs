@@ -29,10 +29,13 @@ namespace UnityEngine
         public bool loop;
         public bool playOnAwake = true;
 
-        /// <summary>True from Play until Stop, or until the clip's length has passed (unscaled time) when not looping.</summary>
+        float m_oneShotEnd = -1f;
+
+        /// <summary>True from Play until Stop or deactivation, or until the clip's length has passed (unscaled time) when not looping;
+        /// also while a one-shot's length has not passed since PlayOneShot (Stop ends one-shots too).</summary>
         public bool isPlaying
         {
-            get { return m_playing && clip != null && (loop || Time.unscaledTime - m_startTime < clip.length); }
+            get { return isActiveAndEnabled && ((m_playing && clip != null && (loop || Time.unscaledTime - m_startTime < clip.length)) || Time.unscaledTime < m_oneShotEnd); }
         }
 
         public void Play()
@@ -43,10 +46,14 @@ namespace UnityEngine
             played.Add(clip.name);
         }
 
-        public void Stop() { m_playing = false; }
+        public void Stop() { m_playing = false; m_oneShotEnd = -1f; }
 
-        public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { if (clip != null) played.Add(clip.name); }
+        public void PlayOneShot(AudioClip clip, float volumeScale)
+        {
+            if (clip == null) return;
+            played.Add(clip.name);
+            m_oneShotEnd = Mathf.Max(m_oneShotEnd, Time.unscaledTime + clip.length);
+        }
     }
 
     public static partial class AudioListener

@@ -28,7 +28,9 @@ namespace UnityEngine
         /// <summary>Destroys every object and clears the engine's static state (a fresh player).</summary>
         public static void Reset()
         {
-            foreach (GameObject go in s_roots.ToArray()) DestroyNow(go);
+            // objects made by OnDestroy during teardown (a lazy singleton's Instance) go too
+            for (int pass = 0; pass < 3 && s_roots.Count > 0; pass++)
+                foreach (GameObject go in s_roots.ToArray()) DestroyNow(go);
             s_roots.Clear();
             s_toStart.Clear();
             s_pendingDestroy.Clear();
@@ -39,6 +41,8 @@ namespace UnityEngine
             SceneManager.Reset();
             PlayerPrefs.Reset();
             Input.Reset();
+            Screen.width = 1920;
+            Screen.height = 1080;
             if (Resetting != null) Resetting();
         }
 

@@ -16,7 +16,11 @@ namespace UnityEngine
             List<KeyValuePair<Component, Component>> pairs = new List<KeyValuePair<Component, Component>>();
             GameObject clone = CloneTree(srcGo.transform, map, pairs).gameObject;
             clone.name = srcGo.name + "(Clone)";
-            foreach (KeyValuePair<Component, Component> p in pairs) CopyFields(p.Key, p.Value, map);
+            foreach (KeyValuePair<Component, Component> p in pairs)
+            {
+                CopyFields(p.Key, p.Value, map);
+                FillSerializedDefaults(p.Value);
+            }
             clone.m_activeSelf = srcGo.m_activeSelf;
             if (parent == null) Host.RegisterRoot(clone);
             else
@@ -72,6 +76,21 @@ namespace UnityEngine
             CopyFields(original, copy, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
             copy.name = original.name + "(Clone)";
             return copy;
+        }
+
+        /// <summary>As Unity's serializer: serialized events, lists, arrays and serializable classes of a script are never null.</summary>
+        internal static void FillSerializedDefaults(object obj)
+        {
+            for (Type t = obj.GetType(); t != null && t.Assembly != typeof(Host).Assembly; t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    Type ft = f.FieldType;
+                    if (!IsSerialized(f, false) || f.GetValue(obj) != null || typeof(Object).IsAssignableFrom(ft) || ft == typeof(string)) continue;
+                    if (ft.IsArray) f.SetValue(obj, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if ((ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) || typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(ft)
+                        || (ft.IsClass && !ft.IsAbstract && ft.IsDefined(typeof(SerializableAttribute), false) && ft.GetConstructor(Type.EmptyTypes) != null))
+                        f.SetValue(obj, Activator.CreateInstance(ft));
+                }
         }
 
         static bool IsSerialized(FieldInfo f, bool engineType)

@@ -145,6 +145,7 @@ namespace UnityEngine
             }
             Component c = (Component)Activator.CreateInstance(type, true);
             c.m_gameObject = this;
+            Host.FillSerializedDefaults(c);
             m_components.Add(c);
             if (activeInHierarchy) Host.Awaken(c);
             return c;

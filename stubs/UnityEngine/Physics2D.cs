@@ -40,9 +40,7 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
-        public Vector2 point { get; internal set; }
-        public float distance { get; internal set; }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
+        internal float distance;
         public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }
 
@@ -56,18 +54,16 @@ namespace UnityEngine
 
     public static partial class Physics2D
     {
-        public const int DefaultRaycastLayers = ~(1 << 2);
+        const int DefaultRaycastLayers = ~(1 << 2);
 
         static IEnumerable<Collider2D> Colliders(int layerMask)
         {
             return Object.FindObjectsOfType<Collider2D>().Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0);
         }
 
-        public static Collider2D[] OverlapPointAll(Vector2 point) { return OverlapCircleAll(point, 0f); }
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) { return OverlapCircleAll(point, radius, DefaultRaycastLayers); }
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask)
+        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius)
         {
-            return Colliders(layerMask).Where(c => c.Distance(point) <= radius).ToArray();
+            return Colliders(DefaultRaycastLayers).Where(c => c.Distance(point) <= radius).ToArray();
         }
 
         /// <summary>Hits along the segment, sampled every 1/100 of its length (a point query for a zero direction or distance).</summary>
@@ -83,7 +79,7 @@ namespace UnityEngine
                     float d = distance * i / 100f;
                     Vector2 p = origin + dir * d;
                     if (c.Distance(p) > 0f) continue;
-                    hits.Add(new RaycastHit2D { collider = c, point = p, distance = d });
+                    hits.Add(new RaycastHit2D { collider = c, distance = d });
                     break;
                 }
             }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's rendering types: Texture, Texture2D (real PNG decode/encode), Sprite, renderers, Material, Shader, Mesh.
+// Stand-in for Unity's rendering types: textures held as CPU pixels (real PNG decode/encode), Sprite, renderers, Material, Shader, MeshFilter.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,8 +24,8 @@ namespace UnityEngine
     /// <summary>A texture held as CPU pixels, row 0 at the bottom as in Unity.</summary>
     public partial class Texture2D : Texture
     {
-        internal Color[] m_pixels;
         internal TextureFormat m_format;
+        internal Color[] m_pixels;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
@@ -85,13 +85,13 @@ namespace UnityEngine
 
         public Color GetPixel(int x, int y)
         {
-            return m_pixels[Mathf.Clamp(y, 0, m_height - 1) * m_width + Mathf.Clamp(x, 0, m_width - 1)];
+            return m_pixels[Wrap(y, m_height) * m_width + Wrap(x, m_width)];
         }
+        int Wrap(int v, int size) { return wrapMode == TextureWrapMode.Repeat ? ((v % size) + size) % size : Mathf.Clamp(v, 0, size - 1); }
         public void SetPixel(int x, int y, Color color)
         {
             if (x >= 0 && y >= 0 && x < m_width && y < m_height) m_pixels[y * m_width + x] = color;
         }
-        public Color[] GetPixels() { return (Color[])m_pixels.Clone(); }
         public void SetPixels(Color[] colors) { Array.Copy(colors, m_pixels, m_pixels.Length); }
 
         /// <summary>Copies a rectangle of the screen: the renderer draws nothing, so the screen is blank (opaque black).</summary>
@@ -135,44 +135,20 @@ namespace UnityEngine
 
     public partial class Material : Object
     {
-        Dictionary<string, float> m_floats = new Dictionary<string, float>();
-        Dictionary<string, Texture> m_textures = new Dictionary<string, Texture>();
+        Shader m_shader;
+        internal Dictionary<string, float> m_floats = new Dictionary<string, float>();
 
-        public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source)
-        {
-            shader = source.shader;
-            name = source.name;
-            m_floats = new Dictionary<string, float>(source.m_floats);
-            m_textures = new Dictionary<string, Texture>(source.m_textures);
-        }
+        public Material(Shader shader) { m_shader = shader; }
 
-        public Shader shader { get; set; }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-
+        public Texture mainTexture { get; set; }
         public void SetFloat(string name, float value) { m_floats[name] = value; }
-        public float GetFloat(string name) { float v; return m_floats.TryGetValue(name, out v) ? v : 0f; }
-        public void SetTexture(string name, Texture value) { m_textures[name] = value; }
-        public Texture GetTexture(string name) { Texture t; return m_textures.TryGetValue(name, out t) ? t : null; }
     }
 
     public partial class Renderer : Component
     {
-        Material m_instance;
-
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
         public Material sharedMaterial { get; set; }
-        /// <summary>As in Unity, the renderer's own copy of its shared material, made on first use.</summary>
-        public Material material
-        {
-            get
-            {
-                if (m_instance == null && sharedMaterial != null) m_instance = new Material(sharedMaterial);
-                return m_instance;
-            }
-            set { m_instance = value; sharedMaterial = value; }
-        }
     }
 
     public partial class SpriteRenderer : Renderer
@@ -186,7 +162,6 @@ namespace UnityEngine
     public partial class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
     }
 
     public partial class MeshRenderer : Renderer { }

@@ -21,8 +21,8 @@ namespace UnityEngine
         public static bool isEditor { get { return false; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static int targetFrameRate = -1;
-        public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
-        public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/'); } }
+        public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
+        public static string dataPath { get { return Path.Combine(AppContext.BaseDirectory, "Assets"); } }
         /// <summary>The host may point this elsewhere; a test uses its own folder.</summary>
         public static string persistentDataPath = Path.Combine(AppContext.BaseDirectory, "persistent");
         public static readonly List<string> openedUrls = new List<string>();

@@ -14,6 +14,12 @@ public static class TestScene
     {
         Host.Reset();
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+        AddCameraAndCanvas();
+    }
+
+    /// <summary>What every scene holds: a camera tagged MainCamera and a canvas tagged Canvas (call again in a newly loaded scene).</summary>
+    public static void AddCameraAndCanvas()
+    {
         GameObject cameraObject = new GameObject("Main Camera", typeof(Camera));
         cameraObject.tag = "MainCamera";
         canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));

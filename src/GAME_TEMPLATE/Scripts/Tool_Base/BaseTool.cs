@@ -85,7 +85,6 @@ public class BaseTool : MonoBehaviour, IPointerClickHandler {
     #region drag main program
 
     protected virtual void OnDragToolBegin(UGUIDrag drag, PointerEventData eventData) {
-        BaseTool.currentTool = this;
         if(tool_used_sprite && tool_default_Image) {
             tool_default_Image.sprite = tool_used_sprite;
         }
@@ -102,7 +101,9 @@ public class BaseTool : MonoBehaviour, IPointerClickHandler {
         }
     }
 
+    // 拖动中才成为当前工具：开始拖另一个工具时（如花洒）它还能结束上一个工具（FoamTool.DisableCurrentFoamTool）
     protected virtual void OnDragTool(UGUIDrag drag, PointerEventData eventData) {
+        BaseTool.currentTool = this;
     }
 
     protected virtual void OnDragToolEnd(UGUIDrag drag, PointerEventData eventData) {
@@ -155,7 +156,7 @@ public class BaseTool : MonoBehaviour, IPointerClickHandler {
             iap.shopType = iapShopType;
             iap.SetVideoUnlockCallback(id, OnVideoUnlock);
         } else {
-            BasePopUp.Show<IapPopUp>("IapPopUp").shopType = iapShopType;
+            BasePopUp.Show<IapPopUp>("IapPopUp"); // the full store, as ToolIconButton opens it
         }
     }
 
