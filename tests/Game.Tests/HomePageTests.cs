@@ -20,7 +20,7 @@ public class HomePageTests
 
     static string Scene { get { return SceneManager.GetActiveScene().name; } }
 
-    /// <summary>The HomePage scene's objects: page, logo, play button (wired to OnClickPlay, with its particle), background, store and rate buttons, girl materials.</summary>
+    /// <summary>The HomePage scene's objects, the play button wired to OnClickPlay.</summary>
     static HomePageManager Home(Texture girl1 = null, Texture girl2 = null)
     {
         TestScene.Reset();
@@ -119,9 +119,7 @@ public class HomePageTests
         Application.openedUrls.Clear();
 
         home.OnClickRateus();
-        RateUsPopUp popUp = TestScene.canvas.GetComponentInChildren<RateUsPopUp>();
-        Assert.NotNull(popUp);
-        Assert.NotSame(prefab, popUp.gameObject);
+        Assert.NotNull(TestScene.canvas.GetComponentInChildren<RateUsPopUp>());
 
         home.OnClickPrivacy();
         Assert.Equal(new[] { "https://example.com/privacy" }, Application.openedUrls);

@@ -228,10 +228,10 @@ public class Level1Tests
         Assert.Equal(0f, bag.container.localScale.x, 3);
         Drag(cake.dragTool, cake.dragTool.colliders[0].transform.position, 1.5f);
         Assert.Equal(1f, cake.container.localScale.x, 3);
-        foreach (RectTransform item in cake.tool)
+        foreach (string shown in new[] { "0", "12", "234", "34", "4", "56", "678", "78", "8" })
         {
-            Assert.True(item.gameObject.activeInHierarchy, item.name);
-            Drag(item, Vector3.zero);
+            Assert.Equal(shown, string.Concat(Enumerable.Range(0, 9).Where(i => cake.tool[i].gameObject.activeInHierarchy)));
+            Drag(cake.tool[shown[0] - '0'], Vector3.zero);
         }
         Assert.True(p.STEP_6 && v.yes[5].gameObject.activeSelf);
         Assert.Equal(6, AudioSource.played.Count(n => n == "magic"));
@@ -253,14 +253,20 @@ public class Level1Tests
     {
         Build();
         PlayerPrefs.SetInt("UnlockMapLevel", 3);
-        p.STEP_1 = p.STEP_2 = p.STEP_3 = p.STEP_6 = true;
+        for (int k = 0; k < 6; k++)
+        {
+            for (int j = 0; j < 6; j++) typeof(GamePageManager).GetField("STEP_" + (j + 1)).SetValue(p, j != k);
+            Assert.False(p.CheckLevelComplete());
+        }
+        p.STEP_4 = p.STEP_5 = false;
+        p.STEP_6 = true;
 
         Host.Click(v.rouge[0].gameObject);
         Host.Click(v.rouge[1].gameObject);
         Assert.Single(AudioSource.played, "magic");
         Assert.False(v.rouge[0].transform.Find("select").gameObject.activeSelf);
         Assert.True(v.rouge[1].transform.Find("select").gameObject.activeSelf && p.STEP_4);
-        Assert.False(u.btnNext.gameObject.activeSelf || p.CheckLevelComplete());
+        Assert.False(u.btnNext.gameObject.activeSelf);
 
         for (int i = 0; i < 4; i++) bag.OnPutInBag(i);
         Assert.True(u.btnNext.gameObject.activeSelf);

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Spine.Unity;
 using UnityEngine;
@@ -11,149 +10,118 @@ using Xunit;
 public class Level3Tests
 {
     Level3SpaPageManager p; Level3SpaPageUIController u; Level3SpaPageViewController v;
-    CollisionTriggerTool clothesTool, tearTool, eyeTool, hairTool; FoamCleanTool shower;
-    SpriteRenderer[] tears, eyes; Transform face;
+    CollisionTriggerTool clothes, tear, drops, hair; FoamCleanTool shower; SpriteRenderer[] tears, eyes; Transform face;
 
-    static GameObject Go(string name, Transform parent, float x = 0, float y = 0, bool active = true)
+    static GameObject Go(Transform parent, float x = 0, float y = 0, bool on = true, string name = "o")
     {
         GameObject go = parent is RectTransform ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
         go.transform.SetParent(parent, false);
         go.transform.position = new Vector3(x, y, 0);
-        go.SetActive(active);
+        go.SetActive(on);
         return go;
     }
 
-    static T Add<T>(string name, Transform parent, float x = 0, float y = 0, bool active = true) where T : Component { return Go(name, parent, x, y, active).AddComponent<T>(); }
+    static T A<T>(Transform parent, float x = 0, float y = 0, bool on = true, string name = "o") where T : Component { return Go(parent, x, y, on, name).AddComponent<T>(); }
 
-    static SpriteRenderer Spot(string name, Transform parent, float x, float y)
+    static SpriteRenderer Spot(Transform parent, float x, float y)
     {
-        SpriteRenderer s = Add<SpriteRenderer>(name, parent, x, y);
+        SpriteRenderer s = A<SpriteRenderer>(parent, x, y);
         s.gameObject.AddComponent<CircleCollider2D>().radius = 0.2f;
         return s;
     }
 
-    /// <summary>A first-bar tool; BeginDrag/EndDrag wired through an EventTrigger to the progress bar (index) and to <paramref name="showAnim"/>.</summary>
-    T Tool<T>(string name, float y, int index, string showAnim = null, params Component[] cols) where T : BaseTool
+    // A first-bar tool wired as the scene: hover to the view; drag begin/end (EventTrigger) to the progress bar (index > 0) and show animation.
+    T Tool<T>(float y, int index, string hover = null, string anim = null, params Component[] cols) where T : BaseTool
     {
-        GameObject go = Go(name, u.firstBar, -7, y);
+        GameObject go = Go(u.firstBar, -7, y);
         UGUIDrag drag = go.AddComponent<UGUIDrag>();
-        drag.triggerPos = Go("Trigger", go.transform, -7, y).transform;
+        drag.triggerPos = Go(go.transform, -7, y).transform;
         T tool = go.AddComponent<T>();
         tool.tool_default_Image = go.AddComponent<Image>();
-        if (tool is CollisionTriggerTool c) c.colliders = cols.Select(x => x.GetComponent<Collider2D>()).ToArray();
-        EventTrigger trigger = go.AddComponent<EventTrigger>();
-        var begin = new EventTrigger.Entry { eventID = EventTriggerType.BeginDrag };
-        var end = new EventTrigger.Entry { eventID = EventTriggerType.EndDrag };
+        if (tool is CollisionTriggerTool c)
+        {
+            c.colliders = cols.Select(x => x.GetComponent<Collider2D>()).ToArray();
+            c.onHoverCollisionsEvt.AddPersistentListener(v, hover, c);
+        }
+        EventTrigger.Entry begin = new EventTrigger.Entry { eventID = EventTriggerType.BeginDrag }, end = new EventTrigger.Entry { eventID = EventTriggerType.EndDrag };
         if (index > 0) begin.callback.AddPersistentListener(u, "ToolProcessStart", index);
-        if (showAnim != null) begin.callback.AddPersistentListener(u, showAnim, drag);
+        if (anim != null) begin.callback.AddPersistentListener(u, anim, drag);
         end.callback.AddPersistentListener(u, "ToolProcessEnd");
-        trigger.triggers.AddRange(new[] { begin, end });
+        go.AddComponent<EventTrigger>().triggers.AddRange(new[] { begin, end });
         return tool;
     }
 
-    /// <summary>The Level3 scene's objects, each tool event wired to its handler as the scene wires it.</summary>
     void Build()
     {
         TestScene.Reset();
         Messenger.Cleanup();
         Loading.current = null;
-        BasePageManager.sharedData.Clear();
-        BasePageManager.loadedSprite.Clear();
-        BasePageManager.loadedTexture2D.Clear();
+        BasePageManager.sharedData.Clear(); BasePageManager.loadedSprite.Clear(); BasePageManager.loadedTexture2D.Clear();
         Resources.Register("BlockLayer2", new GameObject("BlockLayer2", typeof(RectTransform)));
-        GameObject water = new GameObject("Water", typeof(SpriteRenderer));
-        Resources.Register("Water", water);
-        GameObject foamPrefab = new GameObject("Foam");
-        Resources.Register("Foam", foamPrefab);
+        GameObject water = new GameObject("Water", typeof(SpriteRenderer)), foamPrefab = new GameObject("Foam");
+        Resources.Register("Water", water); Resources.Register("Foam", foamPrefab);
         TestScene.canvas.transform.localScale = Vector3.one * 0.01f;
-        Transform r = new GameObject("Level3").transform, ui = Go("UI", TestScene.canvas.transform).transform;
-        r.gameObject.SetActive(false);
-        ui.gameObject.SetActive(false);
+        Transform r = Go(null, on: false).transform, ui = Go(TestScene.canvas.transform, on: false).transform;
 
         p = r.gameObject.AddComponent<Level3SpaPageManager>();
         p.preLoadTextures = new[] { "bg/lisabg.png", "spa/Bhair_03.png", "spa/facedirty.png", "spa/dirtymakeup.png" }.Select(path => new BasePageManager.Asset
             { path = path, readable = true, type = path.Contains("makeup") ? BasePageManager.AssetType.Texture2D : BasePageManager.AssetType.Sprite }).ToArray();
-        p.levelfinishParticle = Add<ParticleSystem>("Finish", r);
-        p.togetherParticle = Add<ParticleSystem>("Together", r);
-        p.quanpingParticle = Add<ParticleSystem>("Quanping", r);
-        p.quanpingsmallParticle = Add<ParticleSystem>("QuanpingSmall", r);
+        (p.levelfinishParticle, p.togetherParticle, p.quanpingParticle, p.quanpingsmallParticle) = (A<ParticleSystem>(r), A<ParticleSystem>(r), A<ParticleSystem>(r), A<ParticleSystem>(r));
 
-        u = p.uiController = Add<Level3SpaPageUIController>("UICtrl", ui, active: false);
-        u.btnMap = Add<RectTransform>("Map", ui);
-        u.btnMoregame = Add<RectTransform>("More", ui);
-        u.btnPhoto = Add<RectTransform>("Photo", ui);
-        u.btnNext = Add<RectTransform>("Next", ui, active: false);
+        u = p.uiController = A<Level3SpaPageUIController>(ui);
+        (u.btnMap, u.btnMoregame, u.btnPhoto, u.btnNext) = (A<RectTransform>(ui), A<RectTransform>(ui), A<RectTransform>(ui), A<RectTransform>(ui, on: false));
         u.btnNext.gameObject.AddComponent<Button>().onClick.AddPersistentListener(u, "OnClickNext");
-        u.firstBar = Add<RectTransform>("FirstBar", ui);
+        u.firstBar = A<RectTransform>(ui);
         u.firstBar.anchoredPosition = new Vector2(-90, 0);
-        Go("BarBg", u.firstBar);
-        u.handTip = Add<RectTransform>("HandTip", ui, active: false);
-        Add<Image>("Hand", u.handTip);
-        u.process = Add<Scrollbar>("Process", ui, active: false);
+        Go(u.firstBar);
+        A<Image>(u.handTip = A<RectTransform>(ui, on: false));
+        u.process = A<Scrollbar>(ui, on: false);
 
-        v = p.viewController = Add<Level3SpaPageViewController>("View", r);
-        v.bg = Add<SpriteRenderer>("Bg", r);
-        v.lisa = Go("Lisa", r, -5).transform;
-        v.face = Go("Face", r, active: false).transform;
-        v.cryFace = Go("CryFace", r).transform;
-        v.lip = Go("Lip", r).transform;
-        v.lip2 = Go("Lip2", r).transform;
-        v.hair = Add<SpriteRenderer>("Hair", r);
-        v.faceDiry = Add<SpriteRenderer>("FaceDirty", r);
-        v.clothes = Add<SpriteRenderer>("Clothes", r);
-        (v.pajamas = Add<SpriteRenderer>("Pajamas", r)).enabled = false;
+        v = p.viewController = A<Level3SpaPageViewController>(r);
+        (v.bg, v.lisa) = (A<SpriteRenderer>(r), Go(r, -5).transform);
+        (v.face, v.cryFace, v.lip, v.lip2) = (Go(r, on: false).transform, Go(r).transform, Go(r).transform, Go(r).transform);
+        (v.hair, v.faceDiry, v.clothes, v.pajamas) = (A<SpriteRenderer>(r), A<SpriteRenderer>(r), A<SpriteRenderer>(r), A<SpriteRenderer>(r));
+        v.pajamas.enabled = false;
         v.waterPrefab = water.transform;
-        v.yes = Enumerable.Range(0, 6).Select(i => Go("Yes" + i, ui, active: false).transform).ToArray();
-        v.lipAni = Add<SkeletonAnimation>("LipAni", r, active: false);
-        v.lipAni2 = Add<SkeletonAnimation>("LipAni2", r, active: false);
-        GameObject dirty = Go("MakeupDirty", r, 6, -1, false);
-        v.makeupDirty = dirty.AddComponent<RenderTexturePainter>();
-        v.makeupDirty.paintType = RenderTexturePainter.PaintType.Earaser;
-        v.makeupDirty.isAutoInit = false;
-        v.makeupDirty.penTex = new Texture2D(16, 16);
-        v.makeupDirty.penTex.SetPixels(Enumerable.Repeat(Color.white, 256).ToArray());
-        dirty.AddComponent<PaintCompleteChecker>();
-        dirty.SetActive(true);
+        v.yes = Enumerable.Range(0, 6).Select(i => Go(ui, on: false).transform).ToArray();
+        (v.lipAni, v.lipAni2) = (A<SkeletonAnimation>(r, on: false), A<SkeletonAnimation>(r, on: false));
+        RenderTexturePainter dirty = v.makeupDirty = A<RenderTexturePainter>(r, 6, -1); // 32 px canvas: 0.32 units
+        dirty.gameObject.AddComponent<PaintCompleteChecker>();
+        (dirty.paintType, dirty.isAutoInit, dirty.penTex) = (RenderTexturePainter.PaintType.Earaser, false, new Texture2D(16, 16));
+        dirty.penTex.SetPixels(Enumerable.Repeat(Color.white, 256).ToArray());
 
-        tears = new[] { Spot("Tear1", r, 1, 1), Spot("Tear2", r, 3, 1) };
-        eyes = new[] { Spot("EyeL", r, 1, 3), Spot("EyeR", r, 3, 3) };
-        foreach (SpriteRenderer e in eyes) Add<SpriteRenderer>("EyeRed", e.transform, e.transform.position.x, 3);
-        BoxCollider2D hairZone = Add<BoxCollider2D>("HairZone", r, 6, 3), body = Add<BoxCollider2D>("Body", r, 2, -3);
+        tears = new[] { Spot(r, 1, 1), Spot(r, 3, 1) };
+        eyes = new[] { Spot(r, 1, 3), Spot(r, 3, 3) };
+        foreach (SpriteRenderer e in eyes) A<SpriteRenderer>(e.transform, e.transform.position.x, 3, name: "EyeRed");
+        BoxCollider2D hairZone = A<BoxCollider2D>(r, 6, 3), body = A<BoxCollider2D>(r, 2, -3);
         body.size = Vector2.one * 2;
-        face = Go("FoamZone", r, 8, -3).transform;
+        face = Go(r, 8, -3).transform;
 
-        clothesTool = Tool<CollisionTriggerTool>("Tool0", -3, 0, null, body);
-        clothesTool.onHoverCollisionsEvt.AddPersistentListener(v, "OnHoverCloth", clothesTool);
-        tearTool = Tool<CollisionTriggerTool>("Tool1", -2, 2, "Tool1ShowAnim", tears);
-        tearTool.onHoverCollisionsEvt.AddPersistentListener(v, "OnHoverTear", tearTool);
-        Go("Paper", tearTool.transform, -7, -2).AddComponent<Image>();
-        eyeTool = Tool<CollisionTriggerTool>("Tool2", -1, 0, "Tool2ShowAnim", eyes);
-        eyeTool.onHoverCollisionsEvt.AddPersistentListener(v, "OnHoverEye", eyeTool);
-        Go("Gai", eyeTool.transform, -7, -1);
-        hairTool = Tool<CollisionTriggerTool>("Tool3", 0, 4, null, hairZone);
-        hairTool.onHoverCollisionsEvt.AddPersistentListener(v, "OnHoverHair", hairTool);
-        ScribbleCleanTool clean = u.tool5 = Tool<ScribbleCleanTool>("Tool4", 1, 5);
-        clean.painterCanvas = v.makeupDirty;
+        clothes = Tool<CollisionTriggerTool>(-3, 0, "OnHoverCloth", null, body);
+        tear = Tool<CollisionTriggerTool>(-2, 2, "OnHoverTear", "Tool1ShowAnim", tears);
+        A<Image>(tear.transform, -7, -2, name: "Paper");
+        drops = Tool<CollisionTriggerTool>(-1, 0, "OnHoverEye", "Tool2ShowAnim", eyes);
+        Go(drops.transform, -7, -1, name: "Gai");
+        hair = Tool<CollisionTriggerTool>(0, 4, "OnHoverHair", null, hairZone);
+        ScribbleCleanTool clean = u.tool5 = Tool<ScribbleCleanTool>(1, 5);
+        clean.painterCanvas = dirty;
         (clean.onCleanComplete = new UnityEvent()).AddPersistentListener(v, "OnTool4Complete", clean);
-        FoamTool foam = v.foamTool = Tool<FoamTool>("Tool5", 2, 6);
+        FoamTool foam = v.foamTool = Tool<FoamTool>(2, 6);
         foam.checkData = ScriptableObject.CreateInstance<ScribbleCheckData>();
-        foam.checkData.checkPoints = new List<Vector2> { new Vector2(0, 0), new Vector2(0.5f, 0), new Vector2(0, 0.5f), new Vector2(0.5f, 0.5f) };
+        foam.checkData.checkPoints = Enumerable.Range(0, 4).Select(i => new Vector2(i % 2 * 0.5f, i / 2 * 0.5f)).ToList();
         foam.checkData.gridSize = new Vector2(30, 30);
-        foam.foamPrefab = foamPrefab.transform;
-        foam.foamAddContainer = face;
-        (foam.onAddComplete = new UnityEvent()).AddPersistentListener(v, "OnTool5Complete", foam);
-        shower = Tool<FoamCleanTool>("Tool7", 3, 0);
-        shower.foamTools = new[] { foam };
-        (shower.onCleanComplete = new UnityEvent()).AddPersistentListener(v, "OnTool6Complete", shower);
+        (foam.foamPrefab, foam.foamAddContainer, foam.onAddComplete) = (foamPrefab.transform, face, new UnityEvent());
+        foam.onAddComplete.AddPersistentListener(v, "OnTool5Complete", foam);
+        (shower = Tool<FoamCleanTool>(3, 0)).name = "Tool7";
+        (shower.foamTools, shower.onCleanComplete) = (new[] { foam }, new UnityEvent());
+        shower.onCleanComplete.AddPersistentListener(v, "OnTool6Complete", shower);
         shower.gameObject.SetActive(false);
-        u.gameObject.SetActive(true);
         ui.gameObject.SetActive(true);
         r.gameObject.SetActive(true);
     }
 
     static PointerEventData Press(Component tool) { PointerEventData d = Host.PointerDown(tool.gameObject); Host.Step(); return d; }
 
-    /// <summary>Moves the pressed pointer to each world point in 5 frames.</summary>
     static void Move(PointerEventData d, params Vector3[] path)
     {
         foreach (Vector3 to in path)
@@ -163,8 +131,7 @@ public class Level3Tests
         }
     }
 
-    /// <summary>Rubs the pressed pointer back and forth by a pixel, <paramref name="n"/> drag frames.</summary>
-    static void Rub(PointerEventData d, int n)
+    static void Rub(PointerEventData d, int n) // n drag frames, a hover each
     {
         for (int i = 0; i < n; i++) { Host.PointerMove(d, d.position + new Vector2(i % 2 == 0 ? 1 : -1, 0)); Host.Step(); }
     }
@@ -178,43 +145,39 @@ public class Level3Tests
     {
         Build();
         Assert.True(Host.RunUntil(() => v.bg.sprite != null, 1f));
-        Assert.Same(BasePageManager.loadedSprite["spa/Bhair_03.png"], v.hair.sprite);
-        Assert.Same(BasePageManager.loadedSprite["spa/facedirty.png"], v.faceDiry.sprite);
-        Assert.True(v.makeupDirty.isInited && v.makeupDirty.canvasTexture.width == BasePageManager.loadedTexture2D["spa/dirtymakeup.png"].width);
+        Assert.Equal(new[] { v.hair.sprite, v.faceDiry.sprite }, new[] { "spa/Bhair_03.png", "spa/facedirty.png" }.Select(k => BasePageManager.loadedSprite[k]));
+        Assert.Equal(BasePageManager.loadedTexture2D["spa/dirtymakeup.png"].width, v.makeupDirty.canvasTexture.width);
         Assert.Contains("salon2.0_core_cleanup", ModuleManager.Instance.events);
         Assert.True(v.lipAni.gameObject.activeSelf && !v.lip.gameObject.activeSelf);
         Host.RunSeconds(10f);
         Assert.Equal(new[] { "1", "2" }, AudioSource.played.Where(n => n == "1" || n == "2"));
         Assert.Equal((95, 85f, -60f), (Mathf.RoundToInt(v.lisa.localPosition.x * 100), u.firstBar.anchoredPosition.x, u.btnMap.anchoredPosition.y));
 
-        // STEP_1: clothes over the body swap for pajamas, then the tool goes back by itself.
-        PointerEventData d = Press(clothesTool);
+        PointerEventData d = Press(clothes);
         Move(d, new Vector3(2, -3));
         Host.RunSeconds(0.6f);
         Release(d);
         Assert.True(p.STEP_1 && v.yes[0].gameObject.activeSelf && v.pajamas.enabled && !v.clothes.enabled && p.quanpingParticle.isPlaying);
 
-        // STEP_2: 91 rubs take a tear; released after one the step waits; then the second.
-        d = Press(tearTool);
+        // Tears: 91 hovers take one; released after one the step waits.
+        d = Press(tear);
         Move(d, tears[0].transform.position);
         Rub(d, 85);
         Assert.True(tears[0] && u.process.gameObject.activeSelf);
         Assert.Equal(v.tearCompleteRate, u.process.size);
         Rub(d, 10);
-        Assert.False(tears[0]);
         Release(d);
-        Assert.False(p.STEP_2 || u.process.gameObject.activeSelf);
-        d = Press(tearTool);
+        Assert.False(tears[0] || p.STEP_2 || u.process.gameObject.activeSelf);
+        d = Press(tear);
         Move(d, tears[1].transform.position);
         Rub(d, 95);
         Release(d);
-        Assert.True(p.STEP_2 && v.yes[1].gameObject.activeSelf && !tears[1] && !tearTool.drager.enabled);
+        Assert.True(p.STEP_2 && v.yes[1].gameObject.activeSelf && !tears[1] && !tear.drager.enabled);
 
-        // STEP_3: the drops clear each red eye; the tool comes back after each.
         foreach (SpriteRenderer eye in eyes)
         {
             SpriteRenderer red = eye.transform.Find("EyeRed").GetComponent<SpriteRenderer>();
-            d = Press(eyeTool);
+            d = Press(drops);
             Move(d, eye.transform.position);
             Host.RunSeconds(2.2f);
             Assert.Equal(0f, red.color.a, 2);
@@ -224,28 +187,24 @@ public class Level3Tests
         }
         Assert.True(p.STEP_3 && v.yes[2].gameObject.activeSelf);
 
-        // STEP_4: every 90 hovers the next hair; at the last the collider goes.
-        d = Press(hairTool);
+        d = Press(hair);
         Move(d, new Vector3(6, 3));
         Rub(d, 95);
-        Assert.Equal("spa/Bhair_02.png", v.hair.sprite.texture.name);
-        Assert.Equal(v.hairCompleteRate, u.process.size);
+        Assert.Equal(("spa/Bhair_02.png", v.hairCompleteRate), (v.hair.sprite.texture.name, u.process.size));
         Rub(d, 90);
         Release(d);
         Assert.Equal("spa/Bhair_01.png", v.hair.sprite.texture.name);
-        Assert.True(p.STEP_4 && v.yes[3].gameObject.activeSelf && !hairTool.colliders[0]);
+        Assert.True(p.STEP_4 && v.yes[3].gameObject.activeSelf && !hair.colliders[0]);
 
-        // STEP_5: scrubbing the dirty makeup away.
         d = Press(u.tool5);
         Move(d, new Vector3(6.05f, -0.95f));
-        Assert.True(u.tool5.completePecent > 0 && u.tool5.completePecent < 1);
+        Assert.InRange(u.tool5.completePecent, 0.1f, 0.9f);
         Assert.Equal(u.tool5.completePecent, u.process.size);
         Move(d, new Vector3(6.1f, -1.1f), new Vector3(5.9f, -1.1f));
         Release(d);
         Assert.True(p.STEP_5 && v.yes[4].gameObject.activeSelf && !v.makeupDirty);
 
-        // STEP_6: foam, then the shower beside it.
-        Vector3[] points = { new Vector3(8, -3), new Vector3(8.5f, -3), new Vector3(8, -2.5f), new Vector3(8.5f, -2.5f) };
+        Vector3[] points = v.foamTool.checkData.checkPoints.Select(c => face.position + (Vector3)c).ToArray();
         d = Press(v.foamTool);
         Move(d, points[0], points[1]);
         Assert.Equal(v.foamTool.completePecent, u.process.size);
@@ -259,7 +218,6 @@ public class Level3Tests
         Assert.True(p.STEP_6 && v.yes[5].gameObject.activeSelf && face.childCount == 0);
         Assert.Equal(6, Magic);
 
-        // Complete: smiling face, next button, map level 4; next goes to LoadingPage for the map.
         Assert.True(v.face.gameObject.activeSelf && !v.cryFace.gameObject.activeSelf && u.btnNext.gameObject.activeSelf);
         Assert.Equal((4, 4), (UnlockManager.instance.GetUnlockMapLevel(), BasePageManager.sharedData["UnlockedMap"]));
         Host.RunSeconds(0.5f);
@@ -279,7 +237,6 @@ public class Level3Tests
         Host.RunSeconds(10f);
         PlayerPrefs.SetInt("UnlockMapLevel", 5);
         p.STEP_1 = p.STEP_2 = p.STEP_3 = p.STEP_4 = p.STEP_5 = true;
-
         v.CheckTool6Complete();
         Assert.False(p.STEP_6 || p.CheckLevelComplete() || u.btnNext.gameObject.activeSelf);
         Assert.Equal(0, Magic);
@@ -288,8 +245,7 @@ public class Level3Tests
         v.CheckTool6Complete();
         v.CheckTool6Complete();
         Assert.True(p.STEP_6 && u.btnNext.gameObject.activeSelf);
-        Assert.Equal(1, Magic);
-        Assert.Equal(5, UnlockManager.instance.GetUnlockMapLevel());
+        Assert.Equal((1, 5), (Magic, UnlockManager.instance.GetUnlockMapLevel()));
         Assert.False(BasePageManager.sharedData.ContainsKey("UnlockedMap"));
     }
 }

@@ -14,6 +14,13 @@ public static class TestScene
     {
         Host.Reset();
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+        // the game's static state as a new process starts it
+        UnlockManager.full_version = "full_version";
+        UnlockManager.all_content = "all_content";
+        UnlockManager.all_level = "all_level";
+        UnlockManager.no_ads = "no_ads";
+        InputUtil.isOnUI = false;
+        Messenger.Cleanup();
         AddCameraAndCanvas();
     }
 

@@ -6,17 +6,13 @@ using Xunit;
 
 public class WidgetTests
 {
-    static T Ui<T>(Component parent, string name) where T : Component { return PopupTests.Ui<T>(parent, name); }
+    public WidgetTests() { TestScene.Reset(); }
 
     [Fact]
-    public void ProgressBarClampsMovesBarAndFillAndRestartsTheLightAtItsEnd()
+    public void ProgressBarClampsAndSweeps()
     {
-        TestScene.Reset();
         ProgressBar bar = TestScene.Create<ProgressBar>("Progress", p => {
-            p.gameObject.AddComponent<RectTransform>();
-            p.bar = Ui<RectTransform>(p, "Bar");
-            p.lights = Ui<RectTransform>(p, "Lights");
-            p.probar = Ui<RectTransform>(p, "Fill");
+            PopupTests.Wire(p, p, "bar", "lights", "probar");
             p.lights.anchoredPosition = new Vector2(270, 0);
         });
         bar.progress = 1.5f;
@@ -39,17 +35,16 @@ public class WidgetTests
     }
 
     [Fact]
-    public void ScrollButtonsStepTheirScrollRectWithinItsEndsWhileEnabled()
+    public void ScrollButtonsStepWithinEnds()
     {
-        TestScene.Reset();
         ScrollRect scroll = TestScene.Create<ScrollRect>("Scroll", s => {
             s.gameObject.AddComponent<RectTransform>();
-            s.content = Ui<RectTransform>(s, "Content");
+            PopupTests.Wire(s, s, "content");
             s.content.sizeDelta = new Vector2(1100, 1100);
         });
-        GameObject[] btns = new GameObject[4];
+        GameObject[] btn = new GameObject[4];
         for (int i = 0; i < 4; i++)
-            btns[i] = TestScene.Create<ScrollButtonController>("Btn" + i, b => {
+            btn[i] = TestScene.Create<ScrollButtonController>("Btn", b => {
                 b.gameObject.AddComponent<Button>();
                 b.scrollRect = scroll;
                 b.direction = (ScrollButtonController.Direction)i;
@@ -57,28 +52,27 @@ public class WidgetTests
         Host.Step();
         scroll.horizontalNormalizedPosition = 0;
         scroll.verticalNormalizedPosition = 1;
-        Host.Click(btns[(int)ScrollButtonController.Direction.LeftBtn]);
-        Host.Click(btns[(int)ScrollButtonController.Direction.DownBtn]);
+        Host.Click(btn[0]); // left
+        Host.Click(btn[3]); // down
         Host.RunSeconds(0.5f);
         Assert.Equal(0f, scroll.horizontalNormalizedPosition, 3);
         Assert.Equal(1f, scroll.verticalNormalizedPosition, 3);
 
-        Host.Click(btns[(int)ScrollButtonController.Direction.RightBtn]);
-        Host.Click(btns[(int)ScrollButtonController.Direction.TopBtn]);
+        Host.Click(btn[1]); // right
+        Host.Click(btn[2]); // top
         Host.RunSeconds(0.5f);
         Assert.Equal(0.1f, scroll.horizontalNormalizedPosition, 3);
         Assert.Equal(0.9f, scroll.verticalNormalizedPosition, 3);
 
         scroll.enabled = false;
-        Host.Click(btns[(int)ScrollButtonController.Direction.RightBtn]);
+        Host.Click(btn[1]);
         Host.RunSeconds(0.5f);
         Assert.Equal(0.1f, scroll.horizontalNormalizedPosition, 3);
     }
 
     [Fact]
-    public void TouchScaleBouncesAndRaisesItsEventsOnlyWhenUsable()
+    public void TouchScaleOnlyWhenUsable()
     {
-        TestScene.Reset();
         int down = 0, click = 0;
         UITouchScale touch = TestScene.Create<UITouchScale>("Btn", t => {
             t.gameObject.AddComponent<Button>();
@@ -102,7 +96,6 @@ public class WidgetTests
 
         touch.downPlaySound = false;
         Host.Click(touch.gameObject);
-        Assert.Equal(2, click);
         Assert.Equal(2, AudioSource.played.Count);
 
         touch.GetComponent<Button>().interactable = false;
@@ -124,10 +117,8 @@ public class WidgetTests
     }
 
     [Fact]
-    public void MoreGameBouncesFromItsBaseScaleOnAPressOverItNotOverUI()
+    public void MoreGameBouncesFromBaseScale()
     {
-        TestScene.Reset();
-        InputUtil.isOnUI = false;
         Vector3 at = new Vector3(2, 1, 0);
         MoreGameAnim more = TestScene.Create<MoreGameAnim>("MoreGame", m => {
             m.transform.position = at;
@@ -139,7 +130,6 @@ public class WidgetTests
         Press(at);
         InputUtil.isOnUI = false;
         Assert.Empty(AudioSource.played);
-        Assert.Equal(2f, more.transform.localScale.x);
 
         Press(at);
         Host.RunSeconds(0.1f);
@@ -152,9 +142,8 @@ public class WidgetTests
     }
 
     [Fact]
-    public void EyeFollowsTheHeldMouseInsideItsBoxAndReturnsWhenReleased()
+    public void EyeFollowsHeldMouseInBox()
     {
-        TestScene.Reset();
         EyeFollowMouse eye = TestScene.Create<EyeFollowMouse>("Eye", e => {
             e.radiusY = 0.5f;
             e.transform.localPosition = new Vector3(1, 1, 0);

@@ -149,7 +149,7 @@ public class Level3SpaPageViewController : BaseView
 			string name1 = "spa/Bhair_0" + m_hairShowIndex + ".png";
 			StartCoroutine(LoadSpriteAndReplace(name1, hair, null));
                 AudioManager.Instance.PlaySoundEffect("UI/shiny", 1f, 0f);
-			if (m_hairShowIndex == 2)
+			if (m_hairShowIndex == 1)
 			{
                 if (tool.draggingTip)
                 {
