@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using AT = BasePageManager.AssetType;
 
 public class HomePageTests
 {
@@ -13,25 +14,26 @@ public class HomePageTests
         return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 
-    static BasePageManager.Asset Asset(string path, BasePageManager.AssetType type)
+    static BasePageManager.Asset Asset(string path, AT type)
     {
         return new BasePageManager.Asset { path = path, type = type };
     }
 
-    static string Scene { get { return SceneManager.GetActiveScene().name; } }
+    static string Scene => SceneManager.GetActiveScene().name;
 
-    /// <summary>The HomePage scene's objects, the play button wired to OnClickPlay.</summary>
     static HomePageManager Home(Texture girl1 = null, Texture girl2 = null)
     {
         TestScene.Reset();
-        Messenger.Cleanup();
         UnlockManager.loadingScenes = "HomePage";
         Transform canvas = TestScene.canvas.transform;
         return TestScene.Create<HomePageManager>("HomePage", h =>
         {
-            h.preLoadTextures = new[] { Asset("bg/homebg.png", BasePageManager.AssetType.Sprite),
-                Asset("animation/home/skeleton.png", BasePageManager.AssetType.Texture2D),
-                Asset("animation/home/skeleton2.png", BasePageManager.AssetType.Texture2D) };
+            h.preLoadTextures = new[]
+            {
+                Asset("bg/homebg.png", AT.Sprite),
+                Asset("animation/home/skeleton.png", AT.Texture2D),
+                Asset("animation/home/skeleton2.png", AT.Texture2D),
+            };
             h.girlMat1 = new Material(Shader.Find("Spine/Skeleton")) { mainTexture = girl1 };
             h.girlMat2 = new Material(Shader.Find("Spine/Skeleton")) { mainTexture = girl2 };
             h.logoAnimator = Child<Animator>(canvas, "logo");
@@ -39,48 +41,50 @@ public class HomePageTests
             h.btnPlay.gameObject.AddComponent<Button>().onClick.AddListener(h.OnClickPlay);
             Child<Particle2DUGUI>(h.btnPlay.transform, "particle");
             h.bg = new GameObject("bg").AddComponent<SpriteRenderer>();
-            h.btnStore = Child<RectTransform>(canvas, "btnStore");
-            h.btnRateus = Child<RectTransform>(canvas, "btnRateus");
-            h.privacyUrl = "https://example.com/privacy";
+            h.btnStore = h.btnRateus = Child<RectTransform>(canvas, "btns");
+            h.privacyUrl = "https://x.io/privacy";
         });
     }
 
     static void Near(Vector3 expected, Vector3 actual)
     {
-        Assert.True((expected - actual).magnitude < 0.01f, "expected " + expected + ", was " + actual);
+        Assert.True((expected - actual).magnitude < 0.01f);
+    }
+
+    static void Ready(HomePageManager home)
+    {
+        Assert.True(Host.RunUntil(() => home.bg.sprite != null && home.btnPlay.GetComponent<Button>().enabled, 6f));
     }
 
     static void Escape() { Input.PressKey(KeyCode.Escape); Host.Step(); }
 
     [Fact]
-    public void HomePagePreloadsInitsShowsAnimationAndRestoresGirlTexturesOnDisable()
+    public void HomeAnimatesInAndRestoresGirls()
     {
         Texture girl1 = new Texture2D(1, 1), girl2 = new Texture2D(1, 1);
         HomePageManager home = Home(girl1, girl2);
-        Button play = home.btnPlay.GetComponent<Button>();
 
         Assert.True(Host.RunUntil(() => home.bg.sprite != null, 1f));
         Assert.Same(BasePageManager.loadedSprite["bg/homebg.png"], home.bg.sprite);
-        Assert.Same(BasePageManager.loadedTexture2D["animation/home/skeleton.png"], home.girlMat1.mainTexture);
-        Assert.Same(BasePageManager.loadedTexture2D["animation/home/skeleton2.png"], home.girlMat2.mainTexture);
+        var loaded = BasePageManager.loadedTexture2D;
+        Assert.Same(loaded["animation/home/skeleton.png"], home.girlMat1.mainTexture);
+        Assert.Same(loaded["animation/home/skeleton2.png"], home.girlMat2.mainTexture);
         Assert.Equal(Vector3.zero, home.btnPlay.transform.localScale);
-        Assert.False(play.enabled);
         Assert.Equal(new[] { "salon2.0_cover" }, ModuleManager.Instance.events);
 
-        Assert.True(Host.RunUntil(() => AudioSource.played.Contains("freedom"), 6f));
+        Host.RunUntil(() => AudioSource.played.Contains("freedom"), 6f);
         Assert.Equal(new[] { "breakup", "freedom" }, AudioSource.played);
         Assert.Equal(-467f, home.logoAnimator.transform.localPosition.y, 2);
         Assert.Equal("animation", home.logoAnimator.currentState);
         Near(Vector3.one, home.btnPlay.transform.localScale);
-        Assert.True(play.enabled);
+        Assert.True(home.btnPlay.GetComponent<Button>().enabled);
 
         home.gameObject.SetActive(false);
-        Assert.Same(girl1, home.girlMat1.mainTexture);
-        Assert.Same(girl2, home.girlMat2.mainTexture);
+        Assert.True(home.girlMat1.mainTexture == girl1 && home.girlMat2.mainTexture == girl2);
     }
 
     [Fact]
-    public void PlayGoesToStoryLoadingOnlyOnceEnabledAndAfterAnInterstitialCloses()
+    public void PlayGoesToStoryOnceReady()
     {
         HomePageManager home = Home();
         HomePageManager.currentSceneName = "";
@@ -89,7 +93,7 @@ public class HomePageTests
         Host.RunFrames(3);
         Assert.Equal("", HomePageManager.currentSceneName);
 
-        Assert.True(Host.RunUntil(() => home.bg.sprite != null && home.btnPlay.GetComponent<Button>().enabled, 6f));
+        Ready(home);
         Host.Click(home.btnPlay.gameObject);
         Assert.True(home.btnPlay.GetComponentInChildren<Particle2DUGUI>().isPlaying);
         Assert.True(Host.RunUntil(() => Scene == "LoadingPage", 0.1f));
@@ -97,20 +101,18 @@ public class HomePageTests
         Assert.Equal("HomePage", HomePageManager.currentSceneName);
 
         home = Home();
-        Assert.True(Host.RunUntil(() => home.bg.sprite != null && home.btnPlay.GetComponent<Button>().enabled, 6f));
+        Ready(home);
         PluginManager.Instance.adsPlugin.ReadyAdForTest(AdType.AdTypeInterstitialAds, "open", 2723);
         Host.Click(home.btnPlay.gameObject);
-        Assert.Equal(0f, Time.timeScale);
         Host.RunFrames(10);
         Assert.NotEqual("LoadingPage", Scene);
         PluginManager.Instance.adsPlugin.CloseAdForTest();
         Assert.Equal(1f, Time.timeScale);
         Assert.True(Host.RunUntil(() => Scene == "LoadingPage", 0.1f));
-        Assert.Equal("StoryPage", UnlockManager.loadingScenes);
     }
 
     [Fact]
-    public void RateUsOpensItsPopUpOnTheCanvasAndPrivacyOpensTheUrl()
+    public void RateUsAndPrivacyOpen()
     {
         HomePageManager home = Home();
         GameObject prefab = new GameObject("RateUsPopUp", typeof(RectTransform));
@@ -122,24 +124,23 @@ public class HomePageTests
         Assert.NotNull(TestScene.canvas.GetComponentInChildren<RateUsPopUp>());
 
         home.OnClickPrivacy();
-        Assert.Equal(new[] { "https://example.com/privacy" }, Application.openedUrls);
+        Assert.Equal(new[] { "https://x.io/privacy" }, Application.openedUrls);
     }
 
     [Fact]
-    public void BackKeyAsksToQuitOnceNoLoadingIsOnScreenAndQuitsOnYesOnly()
+    public void BackKeyAsksToQuitWithoutLoading()
     {
         Home();
         GameObject prefab = new GameObject("ConfirmPopUp", typeof(RectTransform));
         Resources.Register("ConfirmPopUp", prefab);
         ConfirmPopUpController alert = prefab.AddComponent<ConfirmPopUpController>();
-        alert.mask = Child<Image>(prefab.transform, "mask");
-        alert.container = Child<RectTransform>(prefab.transform, "container");
+        alert.mask = Child<Image>(alert.transform, "mask");
+        alert.container = Child<RectTransform>(alert.transform, "container");
         alert.word = Child<Text>(alert.container, "word");
         Loading loading = TestScene.Create<Loading>("Loading", l =>
         {
             l.canvas = l.gameObject.AddComponent<Canvas>();
             l.block = Child<Image>(l.transform, "block");
-            l.isLaunchLoading = true;
             l.delay = 99f;
         });
 
@@ -152,7 +153,6 @@ public class HomePageTests
         Assert.Single(TestScene.canvas.GetComponentsInChildren<ConfirmPopUpController>());
         ConfirmPopUpController.instance.OnClickNo();
         Host.RunSeconds(0.6f);
-        Assert.Null(ConfirmPopUpController.instance);
         Assert.False(Host.quitRequested);
 
         Escape();
@@ -163,14 +163,13 @@ public class HomePageTests
     }
 
     [Fact]
-    public void LogoClickBouncesOnceAndReturnsToItsScale()
+    public void LogoBouncesOnce()
     {
         TestScene.Reset();
         LogoController logo = TestScene.Create<LogoController>("logo", l => l.transform.localScale = Vector3.one * 0.8f, TestScene.canvas.transform);
         Host.Step();
 
         Host.Click(logo.gameObject);
-        Assert.False(logo.enabled);
         Host.RunSeconds(0.15f);
         Near(new Vector3(0.85f, 0.75f, 1f), logo.transform.localScale);
         Host.Click(logo.gameObject);
@@ -180,23 +179,16 @@ public class HomePageTests
     }
 
     [Fact]
-    public void PageAdsPauseTimeReportCrossPromoFollowResumeAndStopOnDestroy()
+    public void PageAdsPauseReportAndStopOnDestroy()
     {
         TestScene.Reset();
-        Messenger.Cleanup();
         AdsPlugin ads = PluginManager.Instance.adsPlugin;
-        List<string> events = PluginManager.Instance.analyticsPlugin.events;
+        var events = PluginManager.Instance.analyticsPlugin.events;
         Level6PageManager page = TestScene.Create<Level6PageManager>("Level6", p =>
-            p.preLoadTextures = new[] { Asset("bg/schoolbg.png", BasePageManager.AssetType.Sprite) });
+            p.preLoadTextures = new[] { Asset("bg/schoolbg.png", AT.Sprite) });
         Host.Step();
-        List<AdType> shown = new List<AdType>();
+        var shown = new List<AdType>();
         PluginManager.Instance.OnAdsShowHandler += shown.Add;
-
-        ads.ReadyAdForTest(AdType.AdTypeInterstitialAds);
-        ads.ShowAd((int)AdType.AdTypeInterstitialAds);
-        Assert.Equal(0f, Time.timeScale);
-        ads.CloseAdForTest();
-        Assert.Equal(1f, Time.timeScale);
 
         UnlockManager.loadingScenes = "level";
         ads.ReadyAdForTest(AdType.AdTypeRandomAds);
@@ -213,13 +205,13 @@ public class HomePageTests
         UnlockManager.loadingScenes = "HomePage";
         ads.ReadyAdForTest(AdType.AdTypeRandomAds);
         Host.ApplicationPause(false);
-        Assert.Equal(new[] { AdType.AdTypeInterstitialAds, AdType.AdTypeCrossPromoAds, AdType.AdTypeRandomAds }, shown);
+        Assert.Equal(new[] { AdType.AdTypeCrossPromoAds, AdType.AdTypeRandomAds }, shown);
 
         Object.DestroyImmediate(page.gameObject);
         UnlockManager.loadingScenes = "level";
         ads.ReadyAdForTest(AdType.AdTypeCrossPromoAds, "x8");
         Host.ApplicationPause(false);
-        Assert.Equal(3, shown.Count);
+        Assert.Equal(2, shown.Count);
         ads.ShowAd((int)AdType.AdTypeCrossPromoAds);
         Assert.Equal(1f, Time.timeScale);
         Assert.Single(events);

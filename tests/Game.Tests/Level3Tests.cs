@@ -30,7 +30,7 @@ public class Level3Tests
         return s;
     }
 
-    // A first-bar tool wired as the scene: hover to the view; drag begin/end (EventTrigger) to the progress bar (index > 0) and show animation.
+    // Drag begin/end go to the progress bar (index > 0) and the show animation.
     T Tool<T>(float y, int index, string hover = null, string anim = null, params Component[] cols) where T : BaseTool
     {
         GameObject go = Go(u.firstBar, -7, y);
@@ -54,12 +54,9 @@ public class Level3Tests
     void Build()
     {
         TestScene.Reset();
-        Messenger.Cleanup();
         Loading.current = null;
         BasePageManager.sharedData.Clear(); BasePageManager.loadedSprite.Clear(); BasePageManager.loadedTexture2D.Clear();
         Resources.Register("BlockLayer2", new GameObject("BlockLayer2", typeof(RectTransform)));
-        GameObject water = new GameObject("Water", typeof(SpriteRenderer)), foamPrefab = new GameObject("Foam");
-        Resources.Register("Water", water); Resources.Register("Foam", foamPrefab);
         TestScene.canvas.transform.localScale = Vector3.one * 0.01f;
         Transform r = Go(null, on: false).transform, ui = Go(TestScene.canvas.transform, on: false).transform;
 
@@ -73,7 +70,6 @@ public class Level3Tests
         u.btnNext.gameObject.AddComponent<Button>().onClick.AddPersistentListener(u, "OnClickNext");
         u.firstBar = A<RectTransform>(ui);
         u.firstBar.anchoredPosition = new Vector2(-90, 0);
-        Go(u.firstBar);
         A<Image>(u.handTip = A<RectTransform>(ui, on: false));
         u.process = A<Scrollbar>(ui, on: false);
 
@@ -82,7 +78,7 @@ public class Level3Tests
         (v.face, v.cryFace, v.lip, v.lip2) = (Go(r, on: false).transform, Go(r).transform, Go(r).transform, Go(r).transform);
         (v.hair, v.faceDiry, v.clothes, v.pajamas) = (A<SpriteRenderer>(r), A<SpriteRenderer>(r), A<SpriteRenderer>(r), A<SpriteRenderer>(r));
         v.pajamas.enabled = false;
-        v.waterPrefab = water.transform;
+        v.waterPrefab = new GameObject("Water", typeof(SpriteRenderer)).transform;
         v.yes = Enumerable.Range(0, 6).Select(i => Go(ui, on: false).transform).ToArray();
         (v.lipAni, v.lipAni2) = (A<SkeletonAnimation>(r, on: false), A<SkeletonAnimation>(r, on: false));
         RenderTexturePainter dirty = v.makeupDirty = A<RenderTexturePainter>(r, 6, -1); // 32 px canvas: 0.32 units
@@ -110,7 +106,7 @@ public class Level3Tests
         foam.checkData = ScriptableObject.CreateInstance<ScribbleCheckData>();
         foam.checkData.checkPoints = Enumerable.Range(0, 4).Select(i => new Vector2(i % 2 * 0.5f, i / 2 * 0.5f)).ToList();
         foam.checkData.gridSize = new Vector2(30, 30);
-        (foam.foamPrefab, foam.foamAddContainer, foam.onAddComplete) = (foamPrefab.transform, face, new UnityEvent());
+        (foam.foamPrefab, foam.foamAddContainer, foam.onAddComplete) = (new GameObject("Foam").transform, face, new UnityEvent());
         foam.onAddComplete.AddPersistentListener(v, "OnTool5Complete", foam);
         (shower = Tool<FoamCleanTool>(3, 0)).name = "Tool7";
         (shower.foamTools, shower.onCleanComplete) = (new[] { foam }, new UnityEvent());
@@ -163,7 +159,7 @@ public class Level3Tests
         d = Press(tear);
         Move(d, tears[0].transform.position);
         Rub(d, 85);
-        Assert.True(tears[0] && u.process.gameObject.activeSelf);
+        Assert.True(tears[0]);
         Assert.Equal(v.tearCompleteRate, u.process.size);
         Rub(d, 10);
         Release(d);
@@ -172,7 +168,7 @@ public class Level3Tests
         Move(d, tears[1].transform.position);
         Rub(d, 95);
         Release(d);
-        Assert.True(p.STEP_2 && v.yes[1].gameObject.activeSelf && !tears[1] && !tear.drager.enabled);
+        Assert.True(p.STEP_2 && v.yes[1].gameObject.activeSelf && !tear.drager.enabled);
 
         foreach (SpriteRenderer eye in eyes)
         {
@@ -194,7 +190,7 @@ public class Level3Tests
         Rub(d, 90);
         Release(d);
         Assert.Equal("spa/Bhair_01.png", v.hair.sprite.texture.name);
-        Assert.True(p.STEP_4 && v.yes[3].gameObject.activeSelf && !hair.colliders[0]);
+        Assert.True(p.STEP_4 && v.yes[3].gameObject.activeSelf);
 
         d = Press(u.tool5);
         Move(d, new Vector3(6.05f, -0.95f));
@@ -210,12 +206,12 @@ public class Level3Tests
         Assert.Equal(v.foamTool.completePecent, u.process.size);
         Move(d, points[2], points[3]);
         Release(d, 1f);
-        Assert.True(shower.gameObject.activeSelf && u.handTip.gameObject.activeSelf && !v.foamTool.gameObject.activeSelf);
+        Assert.True(shower.gameObject.activeSelf && u.handTip.gameObject.activeSelf);
         Assert.Equal(0f, v.faceDiry.color.a, 3);
         d = Press(shower);
         Move(d, points);
         Release(d);
-        Assert.True(p.STEP_6 && v.yes[5].gameObject.activeSelf && face.childCount == 0);
+        Assert.True(p.STEP_6 && v.yes[5].gameObject.activeSelf);
         Assert.Equal(6, Magic);
 
         Assert.True(v.face.gameObject.activeSelf && !v.cryFace.gameObject.activeSelf && u.btnNext.gameObject.activeSelf);

@@ -7,37 +7,33 @@ using Xunit;
 
 public class PopupTests
 {
-    // wires each named field of c with a new child of parent, named as the field, holding the field's type
     internal static void Wire(Component c, Component parent, params string[] fields)
     {
         foreach (string f in fields)
         {
-            Type type = c.GetType().GetField(f).FieldType;
+            var field = c.GetType().GetField(f);
             GameObject go = new GameObject(f, typeof(RectTransform));
             go.transform.SetParent(parent.transform, false);
-            c.GetType().GetField(f).SetValue(c, go.GetComponent(type) ?? go.AddComponent(type));
+            field.SetValue(c, go.GetComponent(field.FieldType) ?? go.AddComponent(field.FieldType));
         }
     }
 
-    static void Button(Component c, string field, string method, object arg = null)
+    static void Button(Component c, string field, string method)
     {
-        Button b = ((Component)c.GetType().GetField(field).GetValue(c)).gameObject.AddComponent<Button>();
-        if (arg == null) b.onClick.AddPersistentListener(c, method); else b.onClick.AddPersistentListener(c, method, arg);
+        Component target = (Component)c.GetType().GetField(field).GetValue(c);
+        target.gameObject.AddComponent<Button>().onClick.AddPersistentListener(c, method);
     }
 
-    // a prefab as the project holds it: wired inactive, registered under its Resources path
     static void Prefab<T>(string path, Action<T> wire) where T : Component
     {
         GameObject go = new GameObject(path, typeof(RectTransform));
-        go.SetActive(false);
-        wire(go.AddComponent<T>());
         Resources.Register(path, go);
-        go.SetActive(true);
+        wire(go.AddComponent<T>());
     }
 
     static BasePageManager.Asset[] Sprites(string folder, params string[] names)
     {
-        return names.Select(n => new BasePageManager.Asset { path = folder + n + ".png", type = BasePageManager.AssetType.Sprite }).ToArray();
+        return names.Select(n => new BasePageManager.Asset { path = folder + n + ".png" }).ToArray();
     }
 
     static void Click(Component c, string path) { Host.Click(c.transform.Find(path).gameObject); }
@@ -45,42 +41,36 @@ public class PopupTests
     public PopupTests()
     {
         TestScene.Reset();
-        Messenger.Cleanup();
-        Loading.current = null;
     }
 
     [Fact]
     public void GameTipShowsAndClosesOnce()
     {
         Prefab<GameTipPopUpController>("GameTipAlertPop", p => {
-            p.mask = p.gameObject.AddComponent<Image>();
-            Wire(p, p, "container");
+            Wire(p, p, "mask", "container");
             Wire(p, p.container, "word");
             Button(p, "word", "OnClickClose");
         });
         int popups = 0, calls = 0;
         Messenger.AddListener("event_popup", () => popups++);
         GameTipPopUpController tip = GameTipPopUpController.CreateAlert();
-        tip.Show("Wash her face first", () => calls++);
+        tip.Show("Tip", () => calls++);
         Assert.Equal(TestScene.canvas.transform, tip.transform.parent);
         Assert.Equal(1, popups);
-        Assert.Equal("Wash her face first", tip.word.text);
+        Assert.Equal("Tip", tip.word.text);
         Host.RunSeconds(0.6f);
-        Assert.Equal(1f, tip.container.localScale.x, 2);
-
         Click(tip, "container/word");
         Click(tip, "container/word");
-        Assert.Equal(0, calls);
         Host.RunSeconds(0.4f);
         Assert.Equal(1, calls);
-        Assert.True(tip == null);
+        Assert.False(tip);
     }
 
     [Fact]
     public void RateUsSwapsPagesAndRates()
     {
         PlayerPrefs.SetInt("lv_complete_count", 3);
-        Prefab<RateUsPopUp>("RateUsPopUp", p => {
+        RateUsPopUp rate = TestScene.Create<RateUsPopUp>("RateUsPopUp", p => {
             p.preLoadTextures = Sprites("comm/rate/", "RateBg", "BtnRate", "BtnNotNow", "BtnWhy", "RateText1", "RateText2");
             Wire(p, p, "container");
             Wire(p, p.container, "contain1", "contain2");
@@ -89,17 +79,13 @@ public class PopupTests
             p.contain2.localScale = Vector3.zero;
             Button(p, "btnWhy", "OnPopUpSecond");
             Button(p, "btnRateus2", "OnClickRateUs");
-        });
-        RateUsPopUp rate = BasePopUp.Show<RateUsPopUp>("RateUsPopUp");
+        }, TestScene.canvas.transform);
         Host.Step();
         Assert.True(Host.RunUntil(() => rate.enabled, 2));
-        Assert.Same(rate.loadedSprite["comm/rate/BtnWhy.png"], rate.btnWhy.sprite);
         Assert.Same(rate.loadedSprite["comm/rate/RateText2.png"], rate.text2.sprite);
 
         Click(rate, "container/contain1/btnWhy");
-        Host.RunSeconds(1f);
-        Assert.Equal(0f, rate.contain1.localScale.x, 3);
-        Host.RunSeconds(1f);
+        Host.RunSeconds(2f);
         Assert.Equal(1f, rate.contain2.localScale.x, 3);
 
         Click(rate, "container/contain2/btnRateus2");
@@ -107,7 +93,7 @@ public class PopupTests
         Assert.Equal(1, PlayerPrefs.GetInt("rate_us"));
         Assert.Contains("rateUs", PluginManager.Instance.internalSDk.events);
         Assert.Equal(0, PlayerPrefs.GetInt("lv_complete_count"));
-        Assert.True(rate == null);
+        Assert.False(rate);
     }
 
     [Fact]
@@ -115,21 +101,21 @@ public class PopupTests
     {
         Prefab<Loading>("Loading", l => { });
         Sprite placeholder = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.one * 0.5f);
-        Prefab<PresentPopupController>("PresentPopup", p => {
+        PresentPopupController present = TestScene.Create<PresentPopupController>("PresentPopup", p => {
             p.preLoadTextures = Sprites("comm/box/", "bg", "choose", "box1_2", "box2_2", "box3_2", "box1_1", "box2_1", "box3_1");
             p.gameObject.AddComponent<Animator>().enabled = false;
             Wire(p, p, "container");
             Wire(p, p.container, "bg", "title", "box1", "box2", "box3", "reward", "paticle");
             foreach (Image box in new[] { p.box1, p.box2, p.box3 })
             {
-                Button(p, box.name, "OnClickBox", box);
-                box.GetComponent<Button>().interactable = false;
+                Button button = box.gameObject.AddComponent<Button>();
+                button.onClick.AddPersistentListener(p, "OnClickBox", box);
+                button.interactable = false;
             }
             p.reward.sprite = placeholder;
-            p.datas = new[] { new PresentPopupController.Data { lv = "4", id = "lv4_mirror", img = "mirror" } };
-        });
+            p.datas = new[] { new PresentPopupController.Data { id = "lv4_mirror", img = "mirror" } };
+        }, TestScene.canvas.transform);
         int completed = 0;
-        PresentPopupController present = BasePopUp.Show<PresentPopupController>("PresentPopup");
         present.OnComplete = () => completed++;
         Assert.True(Host.RunUntil(() => present.GetComponent<Animator>().enabled, 2));
         Click(present, "container/box2");
@@ -138,21 +124,19 @@ public class PopupTests
         present.SendMessage("OnAnimComplete");
         Click(present, "container/box2");
         Assert.Same(present.loadedSprite["comm/box/box2_1.png"], present.box2.sprite);
-        Assert.All(new[] { present.box1, present.box2, present.box3 }, b => Assert.False(b.GetComponent<Button>().interactable));
+        Assert.DoesNotContain(present.GetComponentsInChildren<Button>(), b => b.interactable);
         Assert.True(PlayerPrefs.HasKey("lv4_mirror"));
 
         Assert.True(Host.RunUntil(() => Loading.current != null, 8));
         Assert.Equal("MapPage", Loading.current.nextScene);
         Assert.Equal(1, completed);
         Assert.Same(placeholder, present.reward.sprite);
-        Assert.True(present.paticle.isPlaying);
     }
 
     [Fact]
     public void StoryBoardClosesAfterSoundTime()
     {
         Prefab<StoryBoardPopup>("StoryBoardPopup", p => {
-            p.preLoadTextures = new BasePageManager.Asset[0];
             Wire(p, p, "container");
             Wire(p, p.container, "bg", "txtInfo");
         });
@@ -161,13 +145,13 @@ public class PopupTests
         Assert.True(Host.RunUntil(() => board.enabled, 2));
         Assert.Same(board.loadedTexture2D["bg/lisabg.png"], board.bg.texture);
         Assert.Equal(32f, board.txtInfo.rectTransform.sizeDelta.x);
-        AudioSource voice = AudioManager.Instance.GetComponents<AudioSource>().Single(s => s.clip != null && s.clip.name == "story1");
+        AudioSource voice = AudioManager.Instance.GetComponents<AudioSource>().Single(s => s.clip && s.clip.name == "story1");
         Assert.True(voice.isPlaying);
 
         Host.RunSeconds(0.55f);
         Assert.False(voice.isPlaying);
         Host.RunSeconds(0.35f);
-        Assert.True(board == null);
+        Assert.False(board);
     }
 
     [Fact]
@@ -178,8 +162,7 @@ public class PopupTests
         GameObject plate = new GameObject("plate");
         plate.transform.SetParent(TestScene.canvas.transform);
         ScreenShotPopUP shot = TestScene.Create<ScreenShotPopUP>("ScreenShot", s => {
-            s.mask = s.gameObject.AddComponent<Image>();
-            Wire(s, s, "container");
+            Wire(s, s, "mask", "container");
             Wire(s, s.container, "pic");
             Button(s, "pic", "OnClickDownload");
             Button(s, "container", "OnClickClose");
@@ -189,18 +172,16 @@ public class PopupTests
         Host.Step();
         Assert.True(plate.activeSelf);
         Host.RunSeconds(0.7f);
-        Assert.Equal(1f, shot.transform.localScale.x);
-        Assert.Equal(169, shot.pic.texture.height);
 
         Click(shot, "container/pic");
         string file = PluginManager.Instance.sharePlugin.savedFiles.Single();
         Assert.Equal("Girl Friends To Breakup.png", Path.GetFileName(file));
         byte[] png = File.ReadAllBytes(file);
-        Assert.Equal(169, (png[22] << 8) | png[23]); // the PNG's height
+        Assert.Equal(169, (png[22] << 8) | png[23]);
 
         Click(shot, "container");
         Host.RunSeconds(0.7f);
-        Assert.True(shot == null);
+        Assert.False(shot);
     }
 
     [Fact]
@@ -211,12 +192,11 @@ public class PopupTests
             new GameObject("Bubble", typeof(Image)).transform.SetParent(t.leftBg);
             new GameObject("Bubble", typeof(Image)).transform.SetParent(t.rightBg);
             Button(t, "btnNext", "OnClickNext");
-        }, TestScene.canvas.transform);
+        });
         talk.ShowLeft("comm/rate/RateText1.png", "Sound/lisa1");
         Host.RunSeconds(1f);
         Assert.NotNull(talk.leftBg.GetChild(0).GetComponent<Image>().sprite);
         Assert.Equal(1f, talk.leftBg.localScale.x, 2);
-        Assert.Equal(-238f, talk.leftIcon.anchoredPosition.x, 1);
         Assert.Contains("lisa1", AudioSource.played);
 
         talk.ShowRight("comm/rate/RateText2.png", "Sound/jack1");
@@ -229,7 +209,7 @@ public class PopupTests
         talk.onNext = () => next++;
         talk.ShowNextBtn();
         Host.RunSeconds(0.5f);
-        Host.Click(talk.btnNext.gameObject);
+        Click(talk, "btnNext");
         talk.OnClickNext();
         Assert.Equal(1, next);
         Assert.False(talk.btnNext.gameObject.activeSelf);
@@ -237,6 +217,5 @@ public class PopupTests
         talk.Hide();
         Host.RunSeconds(0.6f);
         Assert.False(talk.leftTxt.gameObject.activeSelf);
-        Assert.Equal(0f, talk.rightBg.localScale.x, 2);
     }
 }

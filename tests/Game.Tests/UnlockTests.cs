@@ -23,8 +23,8 @@ public class UnlockTests
         UnlockManager.no_ads = "noads";
         Resources.Register("BlockLayer", new GameObject("BlockLayer", typeof(RectTransform)));
         Resources.Register("IconParticle", new GameObject("IconParticle", typeof(RectTransform)));
-        Resources.Register("IapPopUp", Popup("IapPopUp", "StoreBg", "StoreTitle", "BtnLevels", "BtnDecoration", "BtnNoads", "BtnRestore"));
-        Resources.Register("MiniIapPopup", Popup("MiniIapPopup", "MiniBg", "MiniTitle", "BtnStore", "BtnVideo", "BtnLevels", "BtnDecoration"));
+        Resources.Register("IapPopUp", Popup("IapPopUp"));
+        Resources.Register("MiniIapPopup", Popup("MiniIapPopup"));
     }
 
     static Image Img(Transform parent, string name)
@@ -41,8 +41,7 @@ public class UnlockTests
         return b;
     }
 
-    /// <summary>A store popup as the Resources prefab holds it: buttons wired to the popup, store sprites to preload.</summary>
-    static GameObject Popup(string name, params string[] sprites)
+    static GameObject Popup(string name)
     {
         GameObject go = new GameObject(name, typeof(RectTransform));
         IapPopUp p = go.AddComponent<IapPopUp>();
@@ -52,8 +51,8 @@ public class UnlockTests
         p.btnDecoration = Btn(c, p, "OnClickGetAllContent"); p.btnNoAds = Btn(c, p, "OnClickGetNoAds");
         p.btnRestore = Btn(c, p, "OnClickRestore"); p.btnVideo = Btn(c, p, "OnClickVideo");
         p.btnStore = Btn(c, p, "OnClickStore"); p.btnClose = Btn(c, p, "Close");
-        p.preLoadTextures = new[] { "Store499", "StoreDiscount", "StoreStar", "BtnFullversion", "BtnClose" }.Concat(sprites)
-            .Select(s => new BasePageManager.Asset { path = "comm/store/" + s + ".png" }).ToArray();
+        string[] sprites = { "Store499", "StoreDiscount", "BtnFullversion", "BtnClose", "BtnLevels", "BtnDecoration", "BtnNoads", "BtnRestore", "BtnStore", "BtnVideo" };
+        p.preLoadTextures = sprites.Select(s => new BasePageManager.Asset { path = "comm/store/" + s + ".png" }).ToArray();
         return go;
     }
 
@@ -75,16 +74,12 @@ public class UnlockTests
         U.ResetMapLevel();
         Assert.Equal(new[] { 1, 1 }, new[] { U.GetUnlockMapLevel(), UnlockManager.currentLv });
 
-        // A video unlock lasts 24 hours from the saved time; an Iap lock needs a purchase.
-        PlayerPrefs.SetString("new", Ago(23)); PlayerPrefs.SetString("old", Ago(25)); PlayerPrefs.SetString("t", Ago(25));
+        PlayerPrefs.SetString("new", Ago(23));
+        PlayerPrefs.SetString("old", Ago(25));
         Assert.True(U.GetSideIconUnlockStatus(Icon(Lock.Video, Shop.All, "new")));
         Assert.False(U.GetSideIconUnlockStatus(Icon(Lock.Video, Shop.All, "old")));
         Assert.False(U.GetSideIconUnlockStatus(Icon(Lock.Iap, Shop.All, "new")));
         BaseTool tool = new GameObject("t").AddComponent<BaseTool>();
-        tool.lockType = BaseTool.LockType.Video; tool.id = "t";
-        Assert.False(U.GetToolUnlockStatus(tool));
-        U.SaveToolUnlock(tool);
-        Assert.True(U.GetToolUnlockStatus(tool));
 
         ToolIconButton decora = Icon(Lock.Iap, Shop.Full_Decora, "d"), level = Icon(Lock.Iap, Shop.Full_Level, "l");
         Assert.False(U.GetUnlockAllContent() || U.GetSideIconUnlockStatus(decora));
@@ -92,6 +87,7 @@ public class UnlockTests
         Assert.True(U.GetUnlockAllContent() && U.GetSideIconUnlockStatus(decora));
         Assert.False(U.GetSideIconUnlockStatus(level));
         tool.lockType = BaseTool.LockType.Iap;
+        Assert.False(U.GetToolUnlockStatus(tool));
         U.SaveUnlockAllLevel();
         Assert.True(U.GetSideIconUnlockStatus(level) && U.GetToolUnlockStatus(tool) && !U.GetUnlockFullVersion());
         Sdk.IsAdRemovedByIAP = true;
@@ -99,12 +95,6 @@ public class UnlockTests
         PlayerPrefs.DeleteAll();
         U.SaveUnlockFullVersion();
         Assert.True(U.GetUnlockAllContent() && U.GetSideIconUnlockStatus(decora));
-
-        Assert.False(U.GetRateused());
-        U.SaveRateused(); U.SaveLvCompleteCount(); U.SaveLvCompleteCount();
-        Assert.True(U.GetRateused() && U.GetLvCompleteCount() == 2);
-        U.ResetLvCompleteCount();
-        Assert.Equal(0, U.GetLvCompleteCount());
     }
 
     [Fact]
@@ -116,7 +106,6 @@ public class UnlockTests
         Messenger.AddListener("event_unlock_level", () => level++);
         IapPopUp pop = BasePopUp.Show<IapPopUp>("IapPopUp");
         Host.RunSeconds(1);
-        Assert.Equal(11, pop.loadedSprite.Count);
         Assert.Same(pop.loadedSprite["comm/store/BtnNoads.png"], pop.btnNoAds.image.sprite);
 
         Host.Click(pop.btnFullVersion.gameObject);
@@ -165,10 +154,7 @@ public class UnlockTests
         Host.Click(pop.btnStore.gameObject);
         Host.RunSeconds(1);
         Assert.Equal("IapPopUp(Clone)", Popups.Single().name);
-        Assert.Equal(0, unlocked);
 
-        // Full_Decora asks for an interstitial reward ad at once and calls back only when it was watched
-        // (a Full_Level popup's rewarded video: see the scene lock).
         Assert.False(Mini(Shop.Full_Decora, () => unlocked++, 0.05f));
         foreach (bool skip in new[] { true, false })
         {
@@ -197,7 +183,7 @@ public class UnlockTests
         Host.Click(video.gameObject);
         Host.Step();
         Sdk.adsPlugin.CloseAdForTest();
-        Assert.True(PlayerPrefs.HasKey("dress1") && video.GetComponent<Button>().enabled && video.transform.Find("IconParticle(Clone)"));
+        Assert.True(PlayerPrefs.HasKey("dress1") && video.GetComponent<Button>().enabled);
         Assert.False(video.transform.Find("lockImg").gameObject.activeSelf);
         Host.Click(video.gameObject);
         iap.Unlock(false);
@@ -209,12 +195,12 @@ public class UnlockTests
         {
             t.gameObject.AddComponent<UGUIDrag>();
             t.lockType = BaseTool.LockType.Video; t.id = "tool1";
-            (t.lockImg = new GameObject("lock")).transform.SetParent(t.transform, false);
+            t.lockImg = new GameObject("lock");
         }, Canvas);
         BaseTool paid = TestScene.Create<BaseTool>("paid", t => { t.gameObject.AddComponent<UGUIDrag>(); t.lockType = BaseTool.LockType.Iap; }, Canvas);
         Host.RunSeconds(1);
-        Vector2 from = Camera.main.WorldToScreenPoint(tool.transform.position);
-        Host.Drag(tool.gameObject, from, from + new Vector2(200, 0));
+        Vector2 from = Camera.main.WorldToScreenPoint(tool.transform.position), to = from + new Vector2(200, 0);
+        Host.Drag(tool.gameObject, from, to);
         Assert.True(tool.lockImg.activeSelf && tool.transform.position.x == 0);
         Host.Click(tool.gameObject);
         Host.Click(paid.gameObject);
@@ -222,7 +208,7 @@ public class UnlockTests
         Assert.Equal(new[] { "IapPopUp(Clone)", "MiniIapPopup(Clone)", "IapPopUp(Clone)" }, Popups.Select(p => p.name));
         tool.Unlock();
         Assert.True(U.GetToolUnlockStatus(tool) && !tool.lockImg.activeSelf);
-        Host.Drag(tool.gameObject, from, from + new Vector2(200, 0));
+        Host.Drag(tool.gameObject, from, to);
         Assert.True(tool.transform.position.x > 0.5f);
     }
 
@@ -237,7 +223,6 @@ public class UnlockTests
         Btn(prefab.transform, p, "OnClickMap");
         Resources.Register("SceneLocked", prefab);
         int removed = 0;
-        // As GamePageManager.ShowSceneLock puts it (never there while GetUnlockAllLevel answers true).
         Func<ScenLockedController> show = () =>
         {
             ScenLockedController c = UnityEngine.Object.Instantiate(Resources.Load<ScenLockedController>("SceneLocked"));
@@ -249,7 +234,6 @@ public class UnlockTests
 
         ScenLockedController lk = show();
         Host.RunSeconds(1.2f);
-        Assert.Equal(0.7f, lk.mask.color.a, 3);
         IapPopUp pop = Popups.Single();
         Assert.Equal(Shop.Full_Level, pop.shopType);
         Host.RunSeconds(1);

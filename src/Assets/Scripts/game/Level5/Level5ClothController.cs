@@ -58,7 +58,7 @@ public class Level5ClothController : MonoBehaviour
             return;
         if (m_StyleIndex == 3 && m_Count < 5)
             return;
-        if (m_StyleIndex == 4 && m_Count < 3)
+        if (m_StyleIndex == 4 && m_Count < 4)
             return;
 
         var dress = Level5DressController.Show();
