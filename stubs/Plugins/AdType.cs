@@ -7,6 +7,6 @@ namespace Aps
 {
     public partial class AdsManager
     {
-        public enum AdType { AdTypeInterstitialAds, AdTypeRewardedAds, AdTypeCrossPromoAds, AdTypeRandomAds }
+        public enum AdType { AdTypeCrossPromoAds = 2, AdTypeRandomAds }
     }
 }

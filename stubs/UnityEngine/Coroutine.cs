@@ -23,19 +23,11 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        Func<bool> m_predicate;
-        public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting { get { return !m_predicate(); } }
-    }
-
     public partial class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
         public float progress { get { return isDone ? 1f : 0f; } }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
         internal void Complete()
         {
@@ -134,11 +126,8 @@ namespace UnityEngine
         public static float timeScale = 1f;
         public static float time { get { return s_time; } }
         public static float unscaledTime { get { return s_unscaledTime; } }
-        public static float realtimeSinceStartup { get { return s_unscaledTime; } }
-        public static float timeSinceLevelLoad { get { return s_time; } }
         public static float deltaTime { get { return s_deltaTime; } }
         public static float unscaledDeltaTime { get { return s_unscaledDeltaTime; } }
-        public static float fixedDeltaTime = 0.02f;
         public static int frameCount { get { return s_frameCount; } }
 
         internal static void Advance(float dt)

@@ -17,12 +17,11 @@ namespace UnityEngine.EventSystems
 
     public partial class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+        public enum InputButton { Left = 0 }
 
         public Vector2 position;
         public Vector2 delta;
         public Vector2 pressPosition;
-        public int pointerId = -1;
         public InputButton button = InputButton.Left;
         public bool dragging;
 

@@ -77,7 +77,6 @@ namespace UnityEngine.Events
 
         protected override int ParameterCount { get { return 0; } }
         public void AddListener(UnityAction call) { m_calls.Add(call); }
-        public void RemoveListener(UnityAction call) { m_calls.RemoveAll(c => c.Equals(call)); }
         public void RemoveAllListeners() { m_calls.Clear(); }
 
         public void Invoke()
@@ -94,8 +93,6 @@ namespace UnityEngine.Events
 
         protected override int ParameterCount { get { return 1; } }
         public void AddListener(UnityAction<T0> call) { m_calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { m_calls.RemoveAll(c => c.Equals(call)); }
-        public void RemoveAllListeners() { m_calls.Clear(); }
 
         public void Invoke(T0 arg0)
         {

@@ -95,7 +95,7 @@ namespace UnityEngine
 
         static bool IsSerialized(FieldInfo f, bool engineType)
         {
-            if (f.IsStatic || f.IsInitOnly || f.IsNotSerialized) return false;
+            if (f.IsStatic || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
             if (typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
             if (engineType) return true;
             return f.IsPublic || f.IsDefined(typeof(SerializeField), false);

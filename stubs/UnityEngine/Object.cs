@@ -42,14 +42,9 @@ namespace UnityEngine
         }
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return Instantiate(original, parent, false); }
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
             return (T)Host.Clone(original, parent, worldPositionStays);
-        }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return Instantiate(original, position, rotation, null);
         }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
@@ -58,10 +53,6 @@ namespace UnityEngine
         }
         public static Object Instantiate(Object original) { return Host.Clone(original, null, false); }
 
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            return FindObjectsOfType<T>().FirstOrDefault();
-        }
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             List<T> list = new List<T>();
@@ -89,7 +80,6 @@ namespace UnityEngine
         public string tag = "Untagged";
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, new Type[0]) { }
         public GameObject(string name, params Type[] components)
         {
@@ -112,7 +102,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return m_transform; } }
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return m_activeSelf; } }
         public bool activeInHierarchy
         {
@@ -134,7 +123,6 @@ namespace UnityEngine
             if (was != now) Host.ActivationChanged(this, now);
         }
 
-        public bool CompareTag(string t) { return tag == t; }
 
         public Component AddComponent(Type type)
         {
@@ -168,7 +156,6 @@ namespace UnityEngine
         }
 
         public Component GetComponent(Type type) { return m_components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.m_destroyed); }
-        public Component GetComponent(string type) { return m_components.FirstOrDefault(c => c.GetType().Name == type && !c.m_destroyed); }
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
         public T[] GetComponents<T>() { return m_components.Where(c => c is T && !c.m_destroyed).Cast<T>().ToArray(); }
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
@@ -257,19 +244,13 @@ namespace UnityEngine
         public GameObject gameObject { get { return m_gameObject; } }
         public Transform transform { get { return m_gameObject.transform; } }
         public override string name { get { return m_gameObject.name; } set { m_gameObject.name = value; } }
-        public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
-        public bool CompareTag(string t) { return m_gameObject.tag == t; }
 
-        public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
         public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
         public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return m_gameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>() { return m_gameObject.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_gameObject.GetComponentsInChildren<T>(includeInactive); }
-        public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(); }
         public void SendMessage(string methodName) { m_gameObject.SendMessage(methodName); }
-        public void SendMessage(string methodName, object value) { m_gameObject.SendMessage(methodName, value); }
         public void SendMessage(string methodName, object value, SendMessageOptions options) { m_gameObject.SendMessage(methodName, value, options); }
     }
 
@@ -312,21 +293,9 @@ namespace UnityEngine
             return co;
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            MethodInfo m = Host.FindMessage(GetType(), methodName);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
-
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
         public void StopCoroutine(IEnumerator routine)
         {
             foreach (Coroutine co in m_coroutines.ToArray()) if (co.Root == routine) co.Stop();
-        }
-        public void StopCoroutine(string methodName)
-        {
-            foreach (Coroutine co in m_coroutines.ToArray())
-                if (co.Root.GetType().Name.Contains("<" + methodName + ">")) co.Stop();
         }
         public void StopAllCoroutines()
         {
@@ -334,10 +303,7 @@ namespace UnityEngine
         }
 
         public void Invoke(string methodName, float time) { m_invokes.Add(new Host.Invocation(methodName, Time.time + time, -1)); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { m_invokes.Add(new Host.Invocation(methodName, Time.time + time, repeatRate)); }
-        public void CancelInvoke() { m_invokes.Clear(); }
         public void CancelInvoke(string methodName) { m_invokes.RemoveAll(i => i.method == methodName); }
-        public bool IsInvoking(string methodName) { return m_invokes.Any(i => i.method == methodName); }
 
         public static void print(object message) { Debug.Log(message); }
     }

@@ -9,7 +9,7 @@ namespace UnityEngine
 {
     public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
     public enum TextureWrapMode { Repeat, Clamp }
-    public enum FilterMode { Point, Bilinear }
+    public enum FilterMode { Bilinear }
     public enum SpriteMeshType { FullRect, Tight }
 
     public partial class Texture : Object

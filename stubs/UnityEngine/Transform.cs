@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
 
     public partial class Transform : Component, IEnumerable
     {
@@ -29,7 +28,6 @@ namespace UnityEngine
         public virtual Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; } }
         public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = value; } }
         public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; } }
-        public Vector3 localEulerAngles { get { return m_localRotation.eulerAngles; } set { m_localRotation = Quaternion.Euler(value); } }
 
         public Vector3 position
         {
@@ -43,7 +41,6 @@ namespace UnityEngine
             set { m_localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value; }
         }
 
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 
         public Vector3 lossyScale
         {
@@ -65,9 +62,6 @@ namespace UnityEngine
 
         static float Div(float a, float b) { return b == 0 ? 0 : a / b; }
 
-        public void Translate(Vector3 v) { position = position + rotation * v; }
-        public void Translate(Vector3 v, Space space) { position = position + (space == Space.Self ? rotation * v : v); }
-        public void Rotate(Vector3 euler) { m_localRotation = m_localRotation * Quaternion.Euler(euler); }
 
         public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)
@@ -105,10 +99,7 @@ namespace UnityEngine
             return t;
         }
 
-        public Transform FindChild(string path) { return Find(path); }
-        public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.m_parent) if (t == p) return true; return false; }
 
-        public int GetSiblingIndex() { return m_parent == null ? 0 : m_parent.m_children.IndexOf(this); }
         public void SetSiblingIndex(int index)
         {
             if (m_parent == null) return;
@@ -144,12 +135,6 @@ namespace UnityEngine
         {
             get { return (Vector2)m_localPosition - AnchorReference; }
             set { Vector2 p = value + AnchorReference; m_localPosition = new Vector3(p.x, p.y, m_localPosition.z); }
-        }
-
-        public Vector3 anchoredPosition3D
-        {
-            get { Vector2 a = anchoredPosition; return new Vector3(a.x, a.y, m_localPosition.z); }
-            set { anchoredPosition = value; m_localPosition.z = value.z; }
         }
 
         public Vector2 sizeDelta { get { return m_sizeDelta; } set { m_sizeDelta = value; } }
@@ -189,14 +174,5 @@ namespace UnityEngine
             m_sizeDelta = max - min;
             anchoredPosition = new Vector2(min.x + m_sizeDelta.x * pivot.x, min.y + m_sizeDelta.y * pivot.y);
         }
-
-        public void SetSizeWithCurrentAnchors(RectTransform.Axis axis, float size)
-        {
-            Vector2 ps = ParentSize;
-            if (axis == Axis.Horizontal) m_sizeDelta.x = size - (anchorMax.x - anchorMin.x) * ps.x;
-            else m_sizeDelta.y = size - (anchorMax.y - anchorMin.y) * ps.y;
-        }
-
-        public enum Axis { Horizontal, Vertical }
     }
 }

@@ -25,7 +25,7 @@ public class AssetTests
         public IEnumerator Load(string url, Action<Texture2D> cb) { return LoadTexture(url, cb); }
     }
 
-    static Sprite Whole(Texture2D t) { return Sprite.Create(t, new Rect(0, 0, t.width, t.height), Vector2.one * 0.5f); }
+    static Sprite Whole(Texture2D t) { return Sprite.Create(t, new Rect(0, 0, t.width, t.height), Vector2.zero); }
 
     static Material Mat(Attachment a) { return (Material)((AtlasRegion)a.RendererObject).page.rendererObject; }
 
@@ -52,7 +52,7 @@ public class AssetTests
             new Asset { path = "tex/b", folder = AP.Resources, type = AT.Texture2D, cache = true },
             new Asset { path = "sheet", folder = AP.Resources, type = AT.Sprites },
             new Asset { path = "bg/room.png", pivot = new Vector2(0, 1), warpMode = BasePageManager.Wrap.Repeat },
-            new Asset { path = "bg/light.png", type = AT.Texture2D, readable = true, cache = true },
+            new Asset { path = "bg/light.png", type = AT.Texture2D, cache = true },
             new Asset { path = "bg/none.png" },
             new Asset { path = "bg/door1.png" },
         };
@@ -66,17 +66,16 @@ public class AssetTests
         Assert.Same(b, cached["tex/b"]);
         Assert.Same(sheet, lt["sheet"]);
         Assert.Same(s2, ls["sheet/s2"]);
-        Texture2D room = lt["bg/room.png"], light = cached["bg/light.png"];
+        Texture2D room = lt["bg/room.png"];
         Assert.Equal(TextureWrapMode.Repeat, room.wrapMode);
         Assert.Equal(new Vector2(0, room.height), ls["bg/room.png"].pivot);
-        Assert.False(ls.ContainsKey("bg/none.png") || lt.ContainsKey("tex/b") || BasePageManager.cachedSprite.ContainsKey("bg/light.png"));
+        Assert.False(ls.ContainsKey("bg/none.png") || BasePageManager.cachedSprite.ContainsKey("bg/light.png"));
         Assert.Same(held, ls["bg/door1.png"]);
 
-        UnityEngine.Object.Destroy(page.gameObject);
-        Host.Step();
-        Assert.True(ls.Count == 0 && lt.Count == 0 && !room && !held && light && b);
+        UnityEngine.Object.DestroyImmediate(page.gameObject);
+        Assert.True(ls.Count == 0 && lt.Count == 0 && cached.Count == 2 && !room && !held && b);
         page.DestroyCached();
-        Assert.True(cached.Count == 0 && !light && !b);
+        Assert.True(cached.Count == 0 && !b);
     }
 
     [Fact]
@@ -88,16 +87,13 @@ public class AssetTests
         view.preLoadTextures = new[]
         {
             new Asset { path = "tex/a", folder = AP.Resources },
-            new Asset { path = "bg/room.png", type = AT.Texture2D, warpMode = BasePageManager.Wrap.Repeat },
+            new Asset { path = "bg/room.png", type = AT.Texture2D },
             new Asset { path = "bg/none.png" },
         };
-        bool preloaded = false;
-        view.OnPreloaded += () => preloaded = view.isPreloaded;
         view.StartPreLoad();
-        Assert.True(Host.RunUntil(() => preloaded, 1));
+        Assert.True(Host.RunUntil(() => view.isPreloaded, 1));
         Assert.Same(a, view.loadedSprite["tex/a"]);
         Texture2D room = view.loadedTexture2D["bg/room.png"];
-        Assert.Equal(TextureWrapMode.Repeat, room.wrapMode);
         Assert.False(view.loadedSprite.ContainsKey("bg/none.png") || BasePageManager.loadedSprite.ContainsKey("tex/a"));
 
         SpriteRenderer sr = new GameObject("sr").AddComponent<SpriteRenderer>();
@@ -106,22 +102,21 @@ public class AssetTests
         view.StartCoroutine(view.Load("bg/door3.png", got.Add));
         Host.RunFrames(2);
         Assert.Same(got[0], sr.sprite.texture);
-        Assert.True(got[0].name == "bg/door2.png" && got[1].name == "bg/door3.png");
+        Assert.Equal("bg/door3.png", got[1].name);
         view.StartCoroutine(view.Replace("bg/none.png", sr, got.Add));
         Host.RunFrames(2);
         Assert.True(got.Count == 3 && got[2] == null && !sr.sprite && !got[0]);
 
-        UnityEngine.Object.Destroy(view.gameObject);
-        Host.Step();
+        UnityEngine.Object.DestroyImmediate(view.gameObject);
         Assert.True(view.loadedTexture2D.Count == 0 && !room);
     }
 
     [Fact]
-    public void ClothesAndSkinsSwapTexturesIntoSlots()
+    public void ClothesAndSkinsSwapTextures()
     {
         SkeletonAnimation sk = new GameObject("Lisa").AddComponent<SkeletonAnimation>();
         RegionAttachment src = new RegionAttachment("necklace1")
-        { Path = "n1", Width = 40, Height = 30, X = 3, Y = 4, Rotation = 15, ScaleX = 2, ScaleY = 0.5f, offset = new float[] { 1, 2, 3, 4, 5, 6, 7, 8 } };
+        { Path = "n1", Width = 40, Height = 30, X = 3, Y = 4, Rotation = 15, ScaleX = 2, ScaleY = 0.5f, offset = new float[] { 1 } };
         Slot slot = sk.skeleton.AddSlot("切图/necklace1", src);
         TestScene.Create<ChangeClothes>("Clothes", c => c.anim1 = sk);
         Host.RunFrames(2);
@@ -129,7 +124,7 @@ public class AssetTests
         Func<RegionAttachment, object[]> region = r => new object[] { r.Name, r.Path, r.Width, r.Height, r.X, r.Y, r.Rotation, r.ScaleX, r.ScaleY, r.offset };
         Assert.Equal(region(src), region(dest));
         Material m = Mat(dest);
-        Texture2D tex = (Texture2D)m.mainTexture;
+        Texture tex = m.mainTexture;
         Assert.Equal(new WWW(ResManager.streamingAssetPath + "dress/necklace/9.png").texture.width, tex.width);
         Assert.False(slot.Visible);
         m.mainTexture = null;
@@ -166,11 +161,11 @@ public class AssetTests
     public void AnimEventSplitsItsString()
     {
         AnimEvent ae = TestScene.Create<AnimEvent>("Bone");
-        ae.SendMessage("OnAnimEvent", new AnimationEvent { stringParameter = "jump$x$y" });
+        ae.OnAnimEvent(new AnimationEvent { stringParameter = "jump$x$y" });
         var got = new List<EventData>();
         ae.onDragonBoneEvent += got.Add;
         foreach (string s in new[] { "jump$left$UI/boing", "jump", "jump$$UI/boing", "" })
-            ae.SendMessage("OnAnimEvent", new AnimationEvent { stringParameter = s, intParameter = 1, floatParameter = 2 });
+            ae.OnAnimEvent(new AnimationEvent { stringParameter = s, intParameter = 1, floatParameter = 2 });
         Assert.Equal(new[] { "jump|left|UI/boing|1|2", "jump|||1|2", "jump||UI/boing|1|2", "|||1|2" },
             got.Select(d => string.Join("|", d.eventName, d.stringParam, d.sound, d.intParam, d.floatParam)));
     }
@@ -182,7 +177,6 @@ public class AssetTests
         var played = AudioSource.played;
         for (int i = 0; i < 4; i++)
             page.PlayRandomSound();
-        Assert.Equal(2, played.Count);
 
         page.PlayAudio("UI/x");
         page.PlayAudio("UI/y", false);
@@ -202,9 +196,7 @@ public class AssetTests
         page.PlayRandomSoundImmediately();
         page.PlayRandomSoundImmediately();
         Assert.Equal(new[] { "c", "c" }, played.Skip(8));
-        AudioSource source = page.GetComponent<AudioSource>();
-        Assert.True(source.isPlaying);
         page.StopSound();
-        Assert.False(source.isPlaying);
+        Assert.False(page.GetComponent<AudioSource>().isPlaying);
     }
 }

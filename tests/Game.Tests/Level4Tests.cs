@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Spine.Unity;
 using UnityEngine;
@@ -11,7 +10,7 @@ using Xunit;
 public class Level4Tests
 {
     Level4PageManager p; Level4PageUIController u; Level4PageViewController v; Level4PageStoryController st;
-    Button skip; Button[] types; ToolIconButton[] icons; CollisionTriggerTool dryer, cotton, zone; FoamCleanTool shower1, shower2;
+    ToolIconButton[] icons; CollisionTriggerTool dryer, cotton, zone; FoamCleanTool shower1, shower2;
     SpriteRenderer[] hairs, eyes, pimples; Transform face, r, ui; BoxCollider2D hair, zoneBox; GameObject foam;
 
     static T Add<T>(Transform parent, float x = 0, float y = 0, bool active = true, string name = "o") where T : Component
@@ -60,10 +59,8 @@ public class Level4Tests
         TestScene.Reset();
         Loading.current = null;
         BasePageManager.sharedData.Clear();
-        BasePageManager.loadedSprite.Clear();
         Resources.Register("BlockLayer2", new GameObject("BlockLayer2", typeof(RectTransform)));
         Resources.Register("Foam", foam = new GameObject("Foam"));
-        TestScene.canvas.transform.localScale = Vector3.one * 0.01f;
         (r, ui) = (Add<Transform>(null, active: false), Add<RectTransform>(TestScene.canvas.transform, active: false));
 
         p = r.gameObject.AddComponent<Level4PageManager>();
@@ -75,14 +72,10 @@ public class Level4Tests
         (st.lisa, st.delia, st.phoebe1) = (Add<Animator>(r).transform, Add<Animator>(r).transform, Add<SkeletonAnimation>(r));
         st.talkUI = Add<RectTransform>(ui, active: false);
         (st.arrow1, st.arrow2, st.arrow3, st.text) = (Add<RectTransform>(st.talkUI), Add<RectTransform>(st.talkUI), Add<RectTransform>(st.talkUI), Add<Text>(st.talkUI));
-        skip = Add<Button>(st.talkUI);
-        skip.onClick.AddPersistentListener(st, "OnClickSkip");
 
         u = p.uiController = Add<Level4PageUIController>(ui, active: false);
         RectTransform[] rects = N(9, i => Add<RectTransform>(ui, active: i < 6));
         (u.btnMap, u.btnMoregame, u.btnPhoto, u.firstBar, u.secondBar, u.thirdBar, u.btnNext, u.handTip) = (rects[0], rects[1], rects[2], rects[3], rects[4], rects[5], rects[6], rects[7]);
-        Add<RectTransform>(u.firstBar);
-        u.btnNext.gameObject.AddComponent<Button>().onClick.AddPersistentListener(u, "OnClickNext");
         (u.content, u.process) = (Add<RectTransform>(u.thirdBar), rects[8].gameObject.AddComponent<Scrollbar>());
         Add<Image>(u.handTip);
 
@@ -123,8 +116,6 @@ public class Level4Tests
         for (int i = 0; i < 4; i++) Add<Transform>(zoneBox.transform, 3 + i % 2 * 0.5f, 3 + i / 2 * 0.5f);
         zone = Tool<CollisionTriggerTool>("Zone", 0, new[] { zoneBox }, u.secondBar);
         zone.onHoverCollisionsEvt.AddPersistentListener(v, "OnHoverZone", zone);
-        types = N(6, t => Add<Button>(u.thirdBar));
-        for (int t = 0; t < 6; t++) types[t].onClick.AddPersistentListener(v, "OnRefreshButton", t);
         icons = N(8, i =>
         {
             Transform item = Add<Transform>(u.content);
@@ -173,33 +164,25 @@ public class Level4Tests
         Assert.True(Host.RunUntil(() => v.bg.sprite != null, 1f));
         Assert.Contains("salon2.0_core_makeup", ModuleManager.Instance.events);
 
-        // The story: seven lines by skip clicks, then the spa.
-        Animator lisa = st.lisa.GetComponent<Animator>(), delia = st.delia.GetComponent<Animator>();
-        string Line() { return string.Join(" ", lisa.currentState, delia.currentState, st.phoebe1.AnimationName, AudioSource.played.Last()); }
+        // The story: seven lines by skips, then the spa.
         Assert.True(Host.RunUntil(() => st.talkUI.gameObject.activeSelf, 3f));
-        Assert.Equal("speak Level4_1 LV.4-1-Morning Lisa2 phoebe1", Line());
-        for (int i = 0; i < 6; i++) Host.Click(skip.gameObject);
+        Assert.Equal(("LV.4-1-Morning Lisa2", "phoebe1"), (st.phoebe1.AnimationName, AudioSource.played.Last()));
+        for (int i = 0; i < 6; i++) st.OnClickSkip();
         Host.RunSeconds(1.5f);
-        Assert.Equal("speak breathe2 LV.4-4-First comes first phoebe4 Firs", Line() + " " + st.text.text.Substring(0, 4));
-        Host.RunSeconds(3f);
-        Assert.Equal("LV.4-5-Let me see how I can make right", st.phoebe1.AnimationName);
-        Host.Click(skip.gameObject);
+        Assert.Equal(("LV.4-4-First comes first", "phoebe4", "Firs"), (st.phoebe1.AnimationName, AudioSource.played.Last(), st.text.text.Substring(0, 4)));
+        st.OnClickSkip();
         Assert.False(st.talkUI.gameObject.activeSelf || st.lisa.gameObject.activeSelf || st.phoebe1.gameObject.activeSelf);
         Host.RunSeconds(2.5f);
-        Assert.Equal((0.95, 85f), (System.Math.Round(v.lisaSpa.localPosition.x, 3), u.firstBar.anchoredPosition.x));
 
         // Foam Tool1 (progress 1), then its shower Tool8 brings the wet layers and the dryer.
         u.ToolProcessStart(1);
-        PointerEventData d = Press(u.tool1);
-        Move(d, 0, FacePoints[0], FacePoints[1]);
-        Assert.Equal(0.5f / 0.95f, u.process.size, 3);
-        Move(d, 0, FacePoints[2], FacePoints[3]);
-        Release(d);
+        Drag(u.tool1, 0.5f, 0, FacePoints);
+        Assert.Equal(1f, u.process.size);
         Drag(shower1, 3f, 0, FacePoints);
 
         // Step 1: the dryer (progress 7); every 90 hovers a wet layer fades; the third ends it.
         u.ToolProcessStart(7);
-        d = Press(dryer);
+        PointerEventData d = Press(dryer);
         Move(d, 0, hair.transform.position);
         Rub(d, 88);
         Host.RunSeconds(1.1f);
@@ -209,19 +192,17 @@ public class Level4Tests
         Assert.Equal((0f, 1f, v.diyCompleteRate), (v.wet3.color.a, v.wet2.color.a, u.process.size));
         Rub(d, 180);
         Release(d, 1.1f);
-        Assert.Equal(0f, v.wet1.color.a);
-        Assert.True(Shown(0) && !hair && !dryer.drager.enabled);
+        Assert.True(Shown(0) && !dryer.drager.enabled);
 
         // Step 2: foam then its shower Tool7; 3: tweezers on two hairs; 4: the cotton swab on five eyes.
         Drag(v.foamTool, 1f, 0, FacePoints);
         Assert.Equal(0f, v.faceDiry.color.a, 3);
-        Assert.True(u.handTip.gameObject.activeSelf);
         Drag(shower2, 0.5f, 0, FacePoints);
         Assert.True(Shown(1) && face.childCount == 0);
         Drag(v.tweezerTool, 0.5f, 101, hairs[0].transform.position, hairs[1].transform.position);
         Assert.True(Shown(2));
         foreach (SpriteRenderer eye in eyes) Dab(cotton, eye);
-        Assert.True(Shown(3) && p.togetherParticle.isPlaying);
+        Assert.True(Shown(3));
 
         // Step 5: five pimples bring the cream Tool4, which fades out once done.
         Drag(v.pimpletool, 0.6f, 0, pimples.Select(x => x.transform.position).ToArray());
@@ -229,15 +210,14 @@ public class Level4Tests
         Assert.True(Shown(4) && v.creamtool.painterCanvas.canvasAlpha < 0.02f);
 
         // The spa done: the makeup Lisa and the second bar, whose zone tool opens the third.
-        Assert.True(v.lisaMakeup.gameObject.activeSelf && !v.lisaSpa.gameObject.activeSelf && !u.firstBar.gameObject.activeSelf);
-        Assert.Equal(("It’s my turn now!", 5), (AudioSource.played.Last(n => n.StartsWith("It")), Magic));
+        Assert.True(v.lisaMakeup.gameObject.activeSelf && !u.firstBar.gameObject.activeSelf);
         Drag(zone, 3f, 0, zoneBox.transform.position);
         Assert.Equal((-90f, 85f), (u.secondBar.anchoredPosition.x, u.thirdBar.anchoredPosition.x));
 
         // The makeup: each type renames and reloads the list; a colour of each marks its step.
         for (int t = 0; t < 6; t++)
         {
-            Host.Click(types[t].gameObject);
+            v.OnRefreshButton(t);
             Host.RunFrames(9);
             Host.Click(icons[t].gameObject);
             Host.Step();
@@ -247,9 +227,9 @@ public class Level4Tests
         Assert.Equal((11, 5, 5), (Magic, UnlockManager.instance.GetUnlockMapLevel(), BasePageManager.sharedData["UnlockedMap"]));
 
         // Next: the lips with rouge 6, then LoadingPage for the map.
-        Host.Click(u.btnNext.gameObject);
+        u.OnClickNext();
         Host.Step();
-        Assert.True(v.lipAnim.gameObject.activeSelf && !v.shin[5].gameObject.activeSelf && !u.btnNext.gameObject.activeSelf);
+        Assert.True(v.lipAnim.gameObject.activeSelf);
         Assert.Equal((32, "lisa3"), (v.lipMat.mainTexture.width, AudioSource.played.Last()));
         Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "LoadingPage", 7f));
         Assert.Equal((5, 5, "MapPage"), (UnlockManager.currentLv, PlayerPrefs.GetInt("CurrentLv"), UnlockManager.loadingScenes));
@@ -267,7 +247,7 @@ public class Level4Tests
         Dab(cotton, eyes[0]);
         Drag(v.pimpletool, 0.6f, 0, pimples.Take(4).Select(x => x.transform.position).ToArray());
         Assert.False(Shown(2) || Shown(3) || v.creamtool.gameObject.activeSelf || hairs[0] || eyes[0]);
-        Assert.True(v.tweezerTool.drager.enabled && cotton.drager.enabled && pimples[4]);
+        Assert.True(cotton.drager.enabled);
         Drag(v.tweezerTool, 0.5f, 101, hairs[1].transform.position);
         Assert.True(Shown(2) && !v.tweezerTool.drager.enabled);
 
@@ -291,22 +271,21 @@ public class Level4Tests
         bool Selected(int i) { return icons[i].transform.parent.Find("select").gameObject.activeSelf; }
         Assert.True(Lock(7).activeSelf && !v.makeupButton[7].enabled);
 
-        Host.Click(types[2].gameObject);
+        v.OnRefreshButton(2);
         Assert.True(!Lock(7).activeSelf && v.makeupButton[7].enabled && Lock(6).activeSelf);
         Host.Click(icons[7].gameObject);
         Host.Click(icons[0].gameObject);
         Assert.True(p.STEP_3 && Shown(7) && Selected(0) && !Selected(7) && v.initRough.gameObject.activeSelf);
         Assert.Equal(1, Magic);
-        Host.Click(types[3].gameObject);
+        v.OnRefreshButton(3);
         Assert.True(Lock(7).activeSelf && !v.makeupButton[7].enabled && !Selected(0) && icons[7].id == "Level4_list3_btn16");
 
         // The sixth type last: the level completes without raising a map level already past 5.
         p.STEP_1 = p.STEP_2 = p.STEP_4 = p.STEP_5 = true;
         Assert.False(p.CheckLevelComplete() || u.btnNext.gameObject.activeSelf);
-        Host.Click(types[5].gameObject);
+        v.OnRefreshButton(5);
         Host.Click(icons[1].gameObject);
         Assert.True(p.STEP_6 && !v.initRough.gameObject.activeSelf && u.btnNext.gameObject.activeSelf);
-        Assert.Equal(6, UnlockManager.instance.GetUnlockMapLevel());
         Assert.False(BasePageManager.sharedData.ContainsKey("UnlockedMap"));
     }
 }

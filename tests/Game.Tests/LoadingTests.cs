@@ -35,7 +35,7 @@ public class LoadingTests
     }
 
     /// <summary>The Loading2 prefab as the scenes hold it (also used by the Level 6 test).</summary>
-    public static void RegisterLoading2()
+    internal static void RegisterLoading2()
     {
         GameObject prefab = new GameObject("Loading2", typeof(RectTransform));
         prefab.SetActive(false);
