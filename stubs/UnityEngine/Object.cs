@@ -42,15 +42,6 @@ namespace UnityEngine
         }
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)Host.Clone(original, parent, worldPositionStays);
-        }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            T clone = (T)Host.Clone(original, parent, false, true, position, rotation);
-            return clone;
-        }
         public static Object Instantiate(Object original) { return Host.Clone(original, null, false); }
 
         public static T[] FindObjectsOfType<T>() where T : Object
@@ -173,18 +164,8 @@ namespace UnityEngine
             list.AddRange(t.m_gameObject.GetComponents<T>());
             foreach (Transform ch in t.m_children.ToArray()) Collect(ch, list, includeInactive);
         }
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = m_transform; t != null; t = t.m_parent)
-            {
-                T c = t.m_gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default(T);
-        }
 
         public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool found = false;

@@ -41,6 +41,7 @@ namespace UnityEngine
     {
         public Collider2D collider { get; internal set; }
         internal float distance;
+        public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }
 
     public static partial class LayerMask

@@ -145,7 +145,6 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
-        public string text { get; private set; }
     }
 
     /// <summary>Host: a sprite sheet registered with Resources, as Unity's multiple-sprite texture.</summary>
