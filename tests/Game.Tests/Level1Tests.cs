@@ -6,6 +6,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static TestScene;
 
 public class Level1Tests
 {
@@ -128,21 +129,6 @@ public class Level1Tests
         ui.gameObject.SetActive(true);
         r.gameObject.SetActive(true);
     }
-
-    static PointerEventData Press(Component tool) { PointerEventData d = Host.PointerDown(tool.gameObject); Host.Step(); return d; }
-
-    // Through the world points, 5 frames each, then holding some frames.
-    static void Move(PointerEventData d, int hold, params Vector3[] path)
-    {
-        foreach (Vector3 p in path)
-        {
-            Vector2 from = d.position, to = Camera.main.WorldToScreenPoint(p);
-            for (int i = 1; i <= 5; i++) { Host.PointerMove(d, Vector2.Lerp(from, to, i / 5f)); Host.Step(); }
-            Host.RunFrames(hold);
-        }
-    }
-
-    static void Release(PointerEventData d, float wait = 0.5f) { Host.PointerUp(d); Host.RunSeconds(wait); }
 
     static void Drag(Component tool, Vector3 to) { PointerEventData d = Press(tool); Move(d, 0, to); Release(d, 1.5f); }
 

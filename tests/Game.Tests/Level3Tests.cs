@@ -6,6 +6,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static TestScene;
 
 public class Level3Tests
 {
@@ -116,23 +117,10 @@ public class Level3Tests
         r.gameObject.SetActive(true);
     }
 
-    static PointerEventData Press(Component tool) { PointerEventData d = Host.PointerDown(tool.gameObject); Host.Step(); return d; }
-
-    static void Move(PointerEventData d, params Vector3[] path)
-    {
-        foreach (Vector3 to in path)
-        {
-            Vector2 from = d.position, end = Camera.main.WorldToScreenPoint(to);
-            for (int i = 1; i <= 5; i++) { Host.PointerMove(d, Vector2.Lerp(from, end, i / 5f)); Host.Step(); }
-        }
-    }
-
     static void Rub(PointerEventData d, int n) // n drag frames, a hover each
     {
         for (int i = 0; i < n; i++) { Host.PointerMove(d, d.position + new Vector2(i % 2 == 0 ? 1 : -1, 0)); Host.Step(); }
     }
-
-    static void Release(PointerEventData d, float wait = 0.5f) { Host.PointerUp(d); Host.RunSeconds(wait); }
 
     int Magic { get { return AudioSource.played.Count(n => n == "magic"); } }
 

@@ -6,6 +6,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static TestScene;
 
 public class Level4Tests
 {
@@ -131,22 +132,7 @@ public class Level4Tests
         r.gameObject.SetActive(true);
     }
 
-    static PointerEventData Press(Component tool) { PointerEventData d = Host.PointerDown(tool.gameObject); Host.Step(); return d; }
-
-    // Moves the pressed pointer through the world points, 5 frames each, then holds some frames.
-    static void Move(PointerEventData d, int hold, params Vector3[] path)
-    {
-        foreach (Vector3 to in path)
-        {
-            Vector2 from = d.position, end = Camera.main.WorldToScreenPoint(to);
-            for (int i = 1; i <= 5; i++) { Host.PointerMove(d, Vector2.Lerp(from, end, i / 5f)); Host.Step(); }
-            Host.RunFrames(hold);
-        }
-    }
-
     static void Rub(PointerEventData d, int n) { for (int i = 0; i < n; i++) { Host.PointerMove(d, d.position + new Vector2(i % 2 * 2 - 1, 0)); Host.Step(); } }
-
-    static void Release(PointerEventData d, float wait = 0.5f) { Host.PointerUp(d); Host.RunSeconds(wait); }
 
     static void Drag(Component tool, float wait, int hold, params Vector3[] path) { PointerEventData d = Press(tool); Move(d, hold, path); Release(d, wait); }
 

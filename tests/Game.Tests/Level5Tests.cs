@@ -4,6 +4,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static TestScene;
 
 public class Level5Tests
 {
@@ -153,19 +154,7 @@ public class Level5Tests
         r.gameObject.SetActive(true);
     }
 
-    static PointerEventData Press(Component tool) { PointerEventData d = Host.PointerDown(tool.gameObject); Host.Step(); return d; }
-
-    static void Move(PointerEventData d, params Vector3[] path)
-    {
-        foreach (Vector3 to in path)
-        {
-            Vector2 from = d.position, end = Camera.main.WorldToScreenPoint(to);
-            for (int i = 1; i <= 5; i++) { Host.PointerMove(d, Vector2.Lerp(from, end, i / 5f)); Host.Step(); }
-        }
-    }
-
     static void DragTo(Component tool, Vector3 to, float wait) { PointerEventData d = Press(tool); Move(d, to); Host.PointerUp(d); Host.RunSeconds(wait); }
-
 
     // Puts the open Cloth popup's pieces in one by one: the dresses Lisa has after each.
     int[] Sew(int style)

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -44,4 +45,21 @@ public static class TestScene
         go.SetActive(true);
         return c;
     }
+
+    /// <summary>The host as EventSystem: a press on a tool, a move through world points (5 frames each, then holding), a release.</summary>
+    public static PointerEventData Press(Component tool) { PointerEventData d = Host.PointerDown(tool.gameObject); Host.Step(); return d; }
+
+    public static void Move(PointerEventData d, params Vector3[] path) { Move(d, 0, path); }
+
+    public static void Move(PointerEventData d, int hold, params Vector3[] path)
+    {
+        foreach (Vector3 to in path)
+        {
+            Vector2 from = d.position, end = Camera.main.WorldToScreenPoint(to);
+            for (int i = 1; i <= 5; i++) { Host.PointerMove(d, Vector2.Lerp(from, end, i / 5f)); Host.Step(); }
+            Host.RunFrames(hold);
+        }
+    }
+
+    public static void Release(PointerEventData d, float wait = 0.5f) { Host.PointerUp(d); Host.RunSeconds(wait); }
 }

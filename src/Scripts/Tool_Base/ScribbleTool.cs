@@ -40,9 +40,13 @@ public class ScribbleTool : BaseTool {
             completePecent = Mathf.Min(1, m_checker.Progress / completeRate);
             if(!m_isComplete && completePecent >= 1) {
                 m_isComplete = true;
-                onScribbleComplete.Invoke();
+                OnComplete();
             }
         }
+    }
+
+    protected virtual void OnComplete() {
+        onScribbleComplete.Invoke();
     }
 
     protected override void OnDragToolEnd(UGUIDrag drag, PointerEventData eventData) {
