@@ -16,7 +16,7 @@ public partial class PluginManager
     static PluginManager()
     {
         Host.Resetting += () => { s_instance = null; netAvailable = true; };
-        Host.Tick += (dt, unscaledDt) => { if (s_instance != null) s_instance.FinishNetworkCheck(); };
+        Host.Tick += (dt, unscaledDt) => { if (s_instance != null) s_instance.RunNextFrame(); };
     }
 
     public AdsPlugin adsPlugin;
@@ -41,7 +41,8 @@ public partial class PluginManager
     /// <summary>True while a purchase or restore request is with the store.</summary>
     public bool isIap { get; private set; }
 
-    List<Action> m_networkCallbacks = new List<Action>();
+    /// <summary>What the SDK answers on the next frame: network checks, ad shown events, store answers.</summary>
+    List<Action> m_nextFrame = new List<Action>();
 
     PluginManager()
     {
@@ -53,14 +54,14 @@ public partial class PluginManager
     /// <summary>The callback runs once the network check is done, on the next frame.</summary>
     public void AddNetworkCheckCallBack(Action callBack)
     {
-        m_networkCallbacks.Add(callBack);
+        m_nextFrame.Add(callBack);
     }
 
-    void FinishNetworkCheck()
+    void RunNextFrame()
     {
-        if (m_networkCallbacks.Count == 0) return;
-        Action[] done = m_networkCallbacks.ToArray();
-        m_networkCallbacks.Clear();
+        if (m_nextFrame.Count == 0) return;
+        Action[] done = m_nextFrame.ToArray();
+        m_nextFrame.Clear();
         foreach (Action a in done) a();
     }
 
@@ -83,12 +84,12 @@ public partial class PluginManager
         else ad.onClosed = callBack;
     }
 
-    /// <summary>The store answers unpaid: the request begins and ends without a purchase.</summary>
+    /// <summary>The store answers unpaid: the request begins now and ends on the next frame without a purchase.</summary>
     public void PurchaseById(string id, SkuType skuType)
     {
         iapPlugin.requests.Add(id);
         BeginIap();
-        EndIap();
+        m_nextFrame.Add(EndIap);
     }
 
     /// <summary>Reports the purchases the store knows of (none unless a test reported one).</summary>
@@ -121,10 +122,14 @@ public partial class PluginManager
         if (a != null) a();
     }
 
+    /// <summary>The ad network reports the ad shown on the next frame.</summary>
     internal void RaiseAdShown(AdType type, string adId)
     {
-        if (OnAdsShowHandler != null) OnAdsShowHandler(type);
-        if (OnAdsShowWithAdIdHandler != null) OnAdsShowWithAdIdHandler(type, adId);
+        m_nextFrame.Add(() =>
+        {
+            if (OnAdsShowHandler != null) OnAdsShowHandler(type);
+            if (OnAdsShowWithAdIdHandler != null) OnAdsShowWithAdIdHandler(type, adId);
+        });
     }
 
     internal void RaiseAdClosed(AdType type, string adId, bool skipped)

@@ -98,7 +98,17 @@ namespace UnityEngine
             if (f.IsStatic || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
             if (typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
             if (engineType) return true;
-            return f.IsPublic || f.IsDefined(typeof(SerializeField), false);
+            return (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && UnitySerializes(f.FieldType);
+        }
+
+        /// <summary>Types Unity's serializer writes for a script: primitives, strings, enums, engine types, [Serializable] own types, and arrays or lists of them (not dictionaries).</summary>
+        static bool UnitySerializes(Type t)
+        {
+            if (t.IsArray) t = t.GetElementType();
+            else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) t = t.GetGenericArguments()[0];
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+            if (t.Namespace != null && t.Namespace.StartsWith("System")) return false;
+            return t.Assembly == typeof(Host).Assembly ? t.Namespace != null && t.Namespace.StartsWith("UnityEngine") : t.IsDefined(typeof(SerializableAttribute), false);
         }
 
         internal static void CopyFields(object src, object dst, Dictionary<object, object> map)

@@ -102,10 +102,11 @@ public class HomePageTests
 
         home = Home();
         Ready(home);
-        PluginManager.Instance.adsPlugin.ReadyAdForTest(AdType.AdTypeInterstitialAds, "open", 2723);
+        PluginManager.Instance.adsPlugin.ReadyAdForTest(AdType.AdTypeCrossPromoAds, "open", 2723);
         Host.Click(home.btnPlay.gameObject);
         Host.RunFrames(10);
         Assert.NotEqual("LoadingPage", Scene);
+        Assert.Contains("SendEvent open_ads_showed ad_id=open", PluginManager.Instance.analyticsPlugin.events);
         PluginManager.Instance.adsPlugin.CloseAdForTest();
         Assert.Equal(1f, Time.timeScale);
         Assert.True(Host.RunUntil(() => Scene == "LoadingPage", 0.1f));
@@ -194,6 +195,7 @@ public class HomePageTests
         ads.ReadyAdForTest(AdType.AdTypeRandomAds);
         ads.ReadyAdForTest(AdType.AdTypeCrossPromoAds, "x7");
         Host.ApplicationPause(false);
+        Host.Step();
         Assert.Equal(0f, Time.timeScale);
         Assert.Equal(new[] { "SendEvent mainapp_resume_ads_showed ad_id=x7" }, events);
         ads.CloseAdForTest();
@@ -205,6 +207,7 @@ public class HomePageTests
         UnlockManager.loadingScenes = "HomePage";
         ads.ReadyAdForTest(AdType.AdTypeRandomAds);
         Host.ApplicationPause(false);
+        Host.Step();
         Assert.Equal(new[] { AdType.AdTypeCrossPromoAds, AdType.AdTypeRandomAds }, shown);
 
         Object.DestroyImmediate(page.gameObject);
@@ -213,6 +216,7 @@ public class HomePageTests
         Host.ApplicationPause(false);
         Assert.Equal(2, shown.Count);
         ads.ShowAd((int)AdType.AdTypeCrossPromoAds);
+        Host.Step();
         Assert.Equal(1f, Time.timeScale);
         Assert.Single(events);
         Time.timeScale = 0.5f;

@@ -105,7 +105,7 @@ public class Level1Tests
         shower.gameObject.SetActive(false);
         hairs = new[] { 2.5f, 1.5f }.Select(x => Add<SpriteRenderer>(r, x, 3.5f)).ToArray();
         v.tweezerTool = Tool<TweezersTool>(1, hairs.Select(h => { var c = h.gameObject.AddComponent<CircleCollider2D>(); c.radius = 0.2f; return (Collider2D)c; }).ToArray());
-        v.tweezerTool.onToolEndEvt.AddPersistentListener(v, "OnTweezerEnd");
+        TestScene.ToolEvent(v.tweezerTool, "m_OnToolEnd").AddPersistentListener(v, "OnTweezerEnd");
         clothes = Tool<CollisionTriggerTool>(0, Zone(r, 2, -1, 2));
         clothes.onHoverCollisionsEvt.AddPersistentListener(v, "OnHoverCloth", clothes);
 

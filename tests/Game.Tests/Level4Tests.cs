@@ -99,7 +99,7 @@ public class Level4Tests
         dryer.gameObject.SetActive(false);
         (v.foamTool, shower2) = Foam("Tool5", "Tool7", 1, "OnTool5Complete", "OnTool6Complete");
         v.tweezerTool = Tool<TweezersTool>("Tweezers", 0, hairs = Spots(2, 2, 0, 1, 0));
-        v.tweezerTool.onToolEndEvt.AddPersistentListener(v, "OnTweezerEnd");
+        TestScene.ToolEvent(v.tweezerTool, "m_OnToolEnd").AddPersistentListener(v, "OnTweezerEnd");
         cotton = Tool<CollisionTriggerTool>("Cotton", -1, eyes = Spots(5, 9, -3, 0, 1));
         cotton.onHoverCollisionsEvt.AddPersistentListener(v, "OnHoverCotton", cotton);
         v.pimpletool = Tool<PimpleTool>("Pimple", -2, pimples = Spots(5, 3, -2, 1, 0));

@@ -160,4 +160,16 @@ public class LoadingTests
         Host.Step();
         Assert.Equal(1f, AudioListener.volume);
     }
+
+    [Fact]
+    public void LoadingNotYetLoadingGoesWhenAPurchaseOpens()
+    {
+        TestScene.Reset();
+        Loading3 l = TestScene.Create<Loading3>("Loading3", x => x.nextScene = "Level5");
+        Host.Step();
+        PluginManager.Instance.PurchaseById(UnlockManager.full_version, SkuType.Managed);
+        Assert.True(l);
+        Host.Step();
+        Assert.False(l);
+    }
 }

@@ -147,11 +147,13 @@ public class PopupTests
         Assert.Equal(32f, board.txtInfo.rectTransform.sizeDelta.x);
         AudioSource voice = AudioManager.Instance.GetComponents<AudioSource>().Single(s => s.clip && s.clip.name == "story1");
         Assert.True(voice.isPlaying);
+        StoryBoardPopup second = StoryBoardPopup.ShowStoyBoard("bg/lisabg.png", "comm/rate/RateText1.png", "Sound/story2", 5);
 
         Host.RunSeconds(0.55f);
         Assert.False(voice.isPlaying);
         Host.RunSeconds(0.35f);
         Assert.False(board);
+        Assert.True(second.bg.texture && second.txtInfo.texture);
     }
 
     [Fact]

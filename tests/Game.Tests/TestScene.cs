@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using Xunit;
 
@@ -44,6 +46,12 @@ public static class TestScene
         if (wire != null) wire(c);
         go.SetActive(true);
         return c;
+    }
+
+    /// <summary>A tool's serialized start or end event (m_OnToolStart, m_OnToolEnd), which the scene wires.</summary>
+    public static UnityEvent ToolEvent(BaseTool tool, string field)
+    {
+        return (UnityEvent)typeof(BaseTool).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tool);
     }
 
     /// <summary>The host as EventSystem: a press on a tool, a move through world points (5 frames each, then holding), a release.</summary>

@@ -74,7 +74,7 @@ public class ToolTests
         TestScene.Reset();
         GameObject tip = new GameObject("tip");
         EarserTool t = Make<EarserTool>(-3, 0, e => { e.tool_used_sprite = Used; e.draggingTip = tip; });
-        Func<int> starts = Count(t.onToolStartEvt), ends = Count(t.onToolEndEvt);
+        Func<int> starts = Count(TestScene.ToolEvent(t, "m_OnToolStart")), ends = Count(TestScene.ToolEvent(t, "m_OnToolEnd"));
         Host.Step();
 
         PointerEventData p = Move(Host.PointerDown(t.gameObject, S(-2.5f, 0)), 0, 1);
@@ -174,7 +174,7 @@ public class ToolTests
         PimpleTool pm = Make<PimpleTool>(5, -3, c => c.colliders = new[] { P1 });
         ParticleSystem hover = new GameObject("h").AddComponent<ParticleSystem>();
         CollisionTriggerTool t = Make<CollisionTriggerTool>(-3, -2, c => { c.colliders = new[] { a, b }; c.sendHoverEvtOnce = true; c.hoverParticle = hover; });
-        Func<int> hovers = Count(t.onHoverCollisionsEvt), ends = Count(t.onToolEndEvt);
+        Func<int> hovers = Count(t.onHoverCollisionsEvt), ends = Count(TestScene.ToolEvent(t, "m_OnToolEnd"));
         Func<int> drops = Count(em.OnDropEyeMask), pops = Count(pm.onPimpleRemoved);
         Host.Step();
         Assert.False(a.enabled);

@@ -44,18 +44,6 @@ public class BaseTool : MonoBehaviour, IPointerClickHandler {
         }
     }
 
-    public UnityEvent onToolStartEvt {
-        get {
-            return m_OnToolStart;
-        }
-    }
-
-    public UnityEvent onToolEndEvt {
-        get {
-            return m_OnToolEnd;
-        }
-    }
-
     void Awake() {
         m_drag = GetComponent<UGUIDrag>();
     }
