@@ -26,6 +26,7 @@ namespace UnityEngine
     {
         internal TextureFormat m_format;
         internal Color[] m_pixels;
+        Color[] m_gpu;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
@@ -39,6 +40,7 @@ namespace UnityEngine
             m_width = w;
             m_height = h;
             m_pixels = new Color[w * h];
+            m_gpu = null;
         }
 
         /// <summary>Decodes PNG (or JPG) bytes, resizing the texture; false if the data is not an image.</summary>
@@ -94,16 +96,18 @@ namespace UnityEngine
         }
         public void SetPixels(Color[] colors) { Array.Copy(colors, m_pixels, m_pixels.Length); }
 
-        /// <summary>Copies a rectangle of the screen: the renderer draws nothing, so the screen is blank (opaque black).</summary>
+        /// <summary>Copies a rectangle of RenderTexture.active, or of the screen: the renderer draws nothing, so the screen is blank (opaque black).</summary>
         public void ReadPixels(Rect source, int destX, int destY)
         {
+            RenderTexture rt = RenderTexture.active;
             for (int y = 0; y < (int)source.height; y++)
                 for (int x = 0; x < (int)source.width; x++)
-                    SetPixel(destX + x, destY + y, Color.black);
+                    SetPixel(destX + x, destY + y, rt != null ? rt.m_pixels[((int)source.y + y) * rt.width + (int)source.x + x] : Color.black);
         }
 
-        /// <summary>Uploads to the GPU in Unity; pixels here are already what is drawn.</summary>
-        public void Apply() { }
+        /// <summary>Uploads the pixels to the GPU side, which Graphics.CopyTexture reads.</summary>
+        public void Apply() { m_gpu = (Color[])m_pixels.Clone(); }
+        internal Color[] Gpu() { return m_gpu ?? (m_gpu = new Color[m_pixels.Length]); }
     }
 
     public partial class Sprite : Object
@@ -148,6 +152,7 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
         public Material sharedMaterial { get; set; }
     }
 

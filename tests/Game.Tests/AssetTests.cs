@@ -57,7 +57,7 @@ public class AssetTests
             new Asset { path = "bg/door1.png" },
         };
         page.AddPreloadAssets(new List<Asset> { new Asset { path = "tex/a", folder = AP.Resources } });
-        Assert.True(Host.RunUntil(() => AudioSource.played.Contains("bgm"), 1));
+        Assert.True(Host.RunUntil(() => page.preLoaded, 1) && AudioSource.played.Contains("bgm"));
 
         var ls = BasePageManager.loadedSprite;
         var lt = BasePageManager.loadedTexture2D;
@@ -118,6 +118,7 @@ public class AssetTests
         RegionAttachment src = new RegionAttachment("necklace1")
         { Path = "n1", Width = 40, Height = 30, X = 3, Y = 4, Rotation = 15, ScaleX = 2, ScaleY = 0.5f, offset = new float[] { 1 } };
         Slot slot = sk.skeleton.AddSlot("切图/necklace1", src);
+        slot.Visible = false; // no necklace worn yet
         TestScene.Create<ChangeClothes>("Clothes", c => c.anim1 = sk);
         Host.RunFrames(2);
         RegionAttachment dest = (RegionAttachment)slot.Attachment;
@@ -126,7 +127,7 @@ public class AssetTests
         Material m = Mat(dest);
         Texture tex = m.mainTexture;
         Assert.Equal(new WWW(ResManager.streamingAssetPath + "dress/necklace/9.png").texture.width, tex.width);
-        Assert.False(slot.Visible);
+        Assert.True(slot.Visible);
         m.mainTexture = null;
         Host.Step();
         Assert.Same(tex, m.mainTexture);
@@ -154,7 +155,7 @@ public class AssetTests
         Func<MeshAttachment, object[]> fields = a => new object[] { a.Name, a.Path, a.Bones, a.Edges, a.Triangles, a.Vertices, a.RegionUVs, a.WorldVerticesLength, a.HullLength };
         Assert.Equal(fields(mesh), fields(md));
         Assert.True(Mat(md) == m && m.mainTexture == t2);
-        Assert.Null(skin.ChangeMeshSkin("none", t2));
+        Assert.True(skin.ChangeMeshSkin("none", t2) == null && skin.ChangeRegionSkin("none", t2) == null);
     }
 
     [Fact]

@@ -163,12 +163,14 @@ public class PopupTests
         Screen.height = 192;
         GameObject plate = new GameObject("plate");
         plate.transform.SetParent(TestScene.canvas.transform);
-        ScreenShotPopUP shot = TestScene.Create<ScreenShotPopUP>("ScreenShot", s => {
+        Func<ScreenShotPopUP> open = () => TestScene.Create<ScreenShotPopUP>("ScreenShot", s => {
             Wire(s, s, "mask", "container");
             Wire(s, s.container, "pic");
             Button(s, "pic", "OnClickDownload");
             Button(s, "container", "OnClickClose");
         }, TestScene.canvas.transform);
+        ScreenShotPopUP shot = open();
+        Click(shot, "container/pic"); // before the picture is ready: nothing to save yet
         Host.Step();
         Assert.False(plate.activeSelf);
         Host.Step();
@@ -179,11 +181,17 @@ public class PopupTests
         string file = PluginManager.Instance.sharePlugin.savedFiles.Single();
         Assert.Equal("Girl Friends To Breakup.png", Path.GetFileName(file));
         byte[] png = File.ReadAllBytes(file);
-        Assert.Equal(169, (png[22] << 8) | png[23]);
+        Assert.Equal(159, (png[22] << 8) | png[23]);
 
         Click(shot, "container");
         Host.RunSeconds(0.7f);
         Assert.False(shot);
+
+        Screen.width = 192; // a landscape screen keeps the same ratio
+        Screen.height = 108;
+        shot = open();
+        Host.RunSeconds(0.7f);
+        Assert.Equal(73, shot.pic.texture.width);
     }
 
     [Fact]

@@ -90,8 +90,16 @@ public class ToolTests
         Host.PointerUp(Drag(t, 0, 1));
         At(-3, 0, t);
         t.SetDragEnable(true);
-        Drag(t, 0, 1);
+        p = Drag(t, 0, 1);
         At(0, 1, t);
+        t.SetDragEnable(false); // disabled while dragged: it stays, and the drag still ends on release
+        Host.PointerUp(Move(p, 1, 1));
+        At(0, 1, t);
+        Assert.True(ends() == 2 && !tip.activeSelf);
+        t.SetDragEnable(true);
+        Drag(t, 1, 1);
+        t.gameObject.SetActive(false); // hidden while dragged: no release reaches it
+        Assert.Equal(3, ends());
     }
 
     [Fact]
@@ -205,7 +213,9 @@ public class ToolTests
         Host.RunFrames(98);
         Assert.True(H != null && tw.m_CompleteNum == 0);
         Host.Step();
-        Assert.True(H == null && tw.m_CompleteNum == 1);
+        Assert.True(H != null && tw.m_CompleteNum == 1); // fades out first
+        Host.RunSeconds(0.6f);
+        Assert.True(H == null);
 
         Host.PointerUp(Drag(pm, 5, 0, 5, 0.1f));
         Host.RunSeconds(0.6f);
@@ -229,7 +239,7 @@ public class ToolTests
 
         PointerEventData p = Drag(ft, 0, 0);
         Host.PointerUp(Move(p, 1, 0, 2, 0, 3, 0));
-        Assert.True(progress.SequenceEqual(new[] { 0.5f, 0.75f }) && foamed == 0);
+        Assert.True(progress.SequenceEqual(new[] { 0.5f, 0.75f, 1f }) && foamed == 0);
         Host.RunSeconds(0.4f);
         Assert.True(foamed == 1 && box.childCount == 3);
 

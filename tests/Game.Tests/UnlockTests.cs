@@ -73,6 +73,8 @@ public class UnlockTests
         Assert.Equal(new[] { 3, 4 }, new[] { UnlockManager.currentLv, U.GetUnlockMapLevel() });
         U.ResetMapLevel();
         Assert.Equal(new[] { 1, 1 }, new[] { U.GetUnlockMapLevel(), UnlockManager.currentLv });
+        U.Init(); // the next start
+        Assert.Equal(1, UnlockManager.currentLv);
 
         PlayerPrefs.SetString("new", Ago(23));
         PlayerPrefs.SetString("old", Ago(25));

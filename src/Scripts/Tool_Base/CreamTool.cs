@@ -5,6 +5,7 @@ using UnityEngine;
 
 public class CreamTool : ScribbleTool {
     private bool m_isCream;
+    private IEnumerator m_fadeOut;
 	
 	protected override void Start() {
         base.Start();
@@ -14,14 +15,14 @@ public class CreamTool : ScribbleTool {
 
     private void OnToolEnd() {
         m_isCream = false;
-        StopCoroutine(FadeOut());
-        StartCoroutine(FadeOut());
+        StopCoroutine(m_fadeOut);
+        StartCoroutine(m_fadeOut = FadeOut());
     }
 
     private void OnToolStart() {
         if (painterCanvas.isInited) {
             m_isCream = true;
-            StopCoroutine(FadeOut());
+            StopCoroutine(m_fadeOut);
             painterCanvas.ResetCanvas();
             painterCanvas.canvasAlpha = 1;
         }

@@ -79,6 +79,7 @@ public class FoamTool : BaseTool {
                 BaseTool.currentTool = null;
             }
             ClearFoamData();
+            m_isComplete = false;
         }
     }
 

@@ -38,6 +38,7 @@ public class RenderTexturePainter : MonoBehaviour {
 
     private Texture2D m_canvas;
     private MeshFilter m_meshFilter;
+    private Mesh m_mesh;
     private float m_canvasAlpha = 1;
     private bool m_isDrawing;
     private Vector2 m_lastPos;
@@ -68,6 +69,10 @@ public class RenderTexturePainter : MonoBehaviour {
         if(isAutoDestroy && renderTexture) {
             Destroy(renderTexture);
         }
+        Destroy(m_canvas);
+        Destroy(penMat);
+        Destroy(canvasMat);
+        Destroy(m_mesh);
     }
 
     public void Init() {
@@ -81,8 +86,10 @@ public class RenderTexturePainter : MonoBehaviour {
         }
         if(m_meshFilter.sharedMesh == null) {
             float w = canvasWidth * 0.005f, h = canvasHeight * 0.005f;
-            m_meshFilter.sharedMesh = new Mesh();
-            m_meshFilter.sharedMesh.vertices = new Vector3[] { new Vector3(-w, -h, 0), new Vector3(w, -h, 0), new Vector3(w, h, 0), new Vector3(-w, h, 0) };
+            m_meshFilter.sharedMesh = m_mesh = new Mesh();
+            m_mesh.vertices = new Vector3[] { new Vector3(-w, -h, 0), new Vector3(w, -h, 0), new Vector3(w, h, 0), new Vector3(-w, h, 0) };
+            m_mesh.uv = new Vector2[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(1, 1), new Vector2(0, 1) };
+            m_mesh.triangles = new int[] { 0, 3, 2, 0, 2, 1 };
         }
         m_canvas = new Texture2D(canvasWidth, canvasHeight, TextureFormat.ARGB32, false);
         renderTexture = new RenderTexture(canvasWidth, canvasHeight, 0);
@@ -96,6 +103,7 @@ public class RenderTexturePainter : MonoBehaviour {
         }
         meshRenderer.sharedMaterial = canvasMat;
         meshRenderer.sortingOrder = sortingOrder;
+        meshRenderer.sortingLayerName = sortingLayerName;
 
         canvasAlpha = m_canvasAlpha;
         isErase = isErase || paintType == PaintType.Earaser;
@@ -127,6 +135,7 @@ public class RenderTexturePainter : MonoBehaviour {
         }
         m_lastPos = pos;
         m_isDrawing = true;
+        m_canvas.Apply();
         Graphics.CopyTexture(m_canvas, renderTexture);
     }
 
@@ -136,9 +145,16 @@ public class RenderTexturePainter : MonoBehaviour {
         Texture2D penPixels = pen as Texture2D;
         if(penPixels == null) {
             penPixels = new Texture2D(pen.width, pen.height, TextureFormat.ARGB32, false);
-            Graphics.CopyTexture(pen, penPixels);
+            RenderTexture active = RenderTexture.active;
+            RenderTexture.active = pen as RenderTexture;
+            penPixels.ReadPixels(new Rect(0, 0, pen.width, pen.height), 0, 0);
+            RenderTexture.active = active;
         }
         Stamp(ScreenToCanvas(screenPos, camera), penPixels, penScale, true);
+        if(penPixels != pen) {
+            Destroy(penPixels);
+        }
+        m_canvas.Apply();
         Graphics.CopyTexture(m_canvas, renderTexture);
     }
 

@@ -46,6 +46,7 @@ public class Level2PageManager : GamePageManager
 
     bool m_skip = false;
     int m_step = 1;
+    IEnumerator m_showAnim;
 
     protected override void Init()
     {
@@ -64,7 +65,7 @@ public class Level2PageManager : GamePageManager
 		ModuleManager.Instance.EnterModule("salon2.0_core_animation", false );
 		ShowSceneLock("Level2", () =>
         {
-            StartCoroutine(ShowAnim());
+            StartCoroutine(m_showAnim = ShowAnim());
         });
     }
 
@@ -399,8 +400,8 @@ public class Level2PageManager : GamePageManager
             text.DOKill(false);
             text.DOText(" ", 0f);
             m_skip = false;
-            StopAllCoroutines();
-            StartCoroutine(ShowAnim());
+            StopCoroutine(m_showAnim);
+            StartCoroutine(m_showAnim = ShowAnim());
         }
 
 

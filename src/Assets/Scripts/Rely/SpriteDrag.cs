@@ -46,9 +46,8 @@ public class SpriteDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
 	public void OnDrag(PointerEventData eventData)
 	{
 		if(!m_isDragging) return;
-		// 拖动中被禁用：这次拖动作废
+		// 拖动中被禁用：不再跟随，松手时照常结束
 		if(!canDrag || !isActiveAndEnabled){
-			m_isDragging = false;
 			return;
 		}
 		
@@ -62,12 +61,19 @@ public class SpriteDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
 	{
 		bool wasDragging = m_isDragging;
 		m_isDragging = false;
-		if(!wasDragging || !canDrag || !isActiveAndEnabled) return;
+		if(!wasDragging) return;
 		
 		if(OnEndDragAction != null){
 			OnEndDragAction(this);
 		}
-		BackPosition();
+		if(canDrag && isActiveAndEnabled){
+			BackPosition();
+		}
+	}
+
+	// 拖动中被隐藏：收不到松手事件，在这里结束这次拖动
+	void OnDisable(){
+		OnEndDrag(null);
 	}
 
 	Vector3 ScreenToWorld(Vector2 screenPos){

@@ -160,7 +160,7 @@ public class SpriteFoamTool : MonoBehaviour {
 						
 						m_Drager.BackPosition();
 						
-						return;
+						break;
 					}
 				}
 			}

@@ -51,7 +51,7 @@ public class TweezersTool : CollisionTriggerTool {
 				sr.DOFade(0, 0.5f).OnComplete(() => { Destroy(sr); });
 				
 				m_CompleteNum++;
-				Destroy(m_currCollider.gameObject);
+				Destroy(m_currCollider.gameObject, 0.5f);
 				m_currCollider = null;
 				m_hoverTime = 0;
 			}

@@ -64,7 +64,7 @@ public class UnlockManager
     public void ResetMapLevel()
     {
         PlayerPrefs.SetInt("UnlockMapLevel", 1);
-        PlayerPrefs.SetInt("CurrentLv", currentLv);
+        PlayerPrefs.SetInt("CurrentLv", 1);
         PlayerPrefs.Save();
         
         currentLv = 1; // 地图

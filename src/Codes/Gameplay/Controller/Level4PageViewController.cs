@@ -279,7 +279,7 @@ public class Level4PageViewController:BaseView
 
     void OnTool1Back(UGUIDrag drager)
     {
-        drager.OnTweenOverAction -= OnTool5Back;
+        drager.OnTweenOverAction -= OnTool1Back;
         GameObject tool = drager.transform.parent.Find("Tool8").gameObject;
         tool.SetActive(true);
         drager.gameObject.SetActive(false);
@@ -301,7 +301,7 @@ public class Level4PageViewController:BaseView
 
     void OnTool8Back(UGUIDrag drager)
     {
-        drager.OnTweenOverAction -= OnTool5Back;
+        drager.OnTweenOverAction -= OnTool8Back;
         GameObject tool = drager.transform.parent.Find("Tool9").gameObject;
         tool.SetActive(true);
         drager.gameObject.SetActive(false);
@@ -525,7 +525,7 @@ public class Level4PageViewController:BaseView
 
     void OnTool9Back(UGUIDrag drager)
     {
-        drager.OnTweenOverAction -= OnTool7Back;
+        drager.OnTweenOverAction -= OnTool9Back;
         drager.enabled = false;
         if (step5 == false)
         {

@@ -62,9 +62,8 @@ public class UGUIDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDrag
 
     public void OnDrag(PointerEventData eventData) {
         if(!m_isDragging) return;
-        // 拖动中被禁用：这次拖动作废（工具可能正被动画移走）
+        // 拖动中被禁用：不再跟随（工具可能正被动画移走），松手时照常结束
         if(!canDrag || !isActiveAndEnabled) {
-            m_isDragging = false;
             return;
         }
 
@@ -80,7 +79,7 @@ public class UGUIDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDrag
     public void OnEndDrag(PointerEventData eventData) {
         bool wasDragging = m_isDragging;
         m_isDragging = false;
-        if(!wasDragging || !canDrag || !isActiveAndEnabled) return;
+        if(!wasDragging) return;
 
         if(m_isHovering) {
             m_isHovering = false;
@@ -89,7 +88,14 @@ public class UGUIDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDrag
         if(OnEndDragAction != null) {
             OnEndDragAction(this, eventData);
         }
-        BackPosition();
+        if(canDrag && isActiveAndEnabled) {
+            BackPosition();
+        }
+    }
+
+    // 拖动中被隐藏：收不到松手事件，在这里结束这次拖动
+    void OnDisable() {
+        OnEndDrag(null);
     }
 
     #endregion

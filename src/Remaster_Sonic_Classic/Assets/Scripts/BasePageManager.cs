@@ -301,6 +301,7 @@ public class BasePageManager : MonoBehaviour
 
     protected virtual void PreLoadComplete()
     {
+        m_preLoaded = true;
         if(bgMusic)
         {
             AudioManager.Instance.PlayBgMusic(bgMusic, true);

@@ -34,7 +34,8 @@ public class ChangeSkin : MonoBehaviour {
 
 	public Material ChangeRegionSkin(string skinName, Texture2D texture){
 		Material m = CreateRegionAttachmentByTexture(anim1.skeleton.FindSlot (skinName), texture);
-		anim1.skeleton.FindSlot (skinName).Visible = false;
+		if (m)
+			anim1.skeleton.FindSlot (skinName).Visible = true;
 		return m;
 	}
 

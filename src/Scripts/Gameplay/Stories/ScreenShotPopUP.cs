@@ -45,12 +45,12 @@ public class ScreenShotPopUP : MonoBehaviour
         var radio2 = 0.6792453f;
         if (radio1 >= radio2)
         {
-            var distance = Screen.width * (radio1 - radio2);
+            var distance = Screen.height * (radio1 - radio2);
             m_rect = new Rect(distance, 0, Screen.width - distance, Screen.height);
         }
         else
         {
-            var distance = Screen.height * (radio2 - radio1);
+            var distance = Screen.height * (radio2 - radio1) / radio2;
             m_rect = new Rect(0, distance, Screen.width, Screen.height - distance);
         }
 
@@ -95,6 +95,8 @@ public class ScreenShotPopUP : MonoBehaviour
 
     public void OnClickDownload()
     {
+        if (m_bytes == null)
+            return;
         AudioManager.Instance.PlaySoundEffect("UI/button_common");
         PluginManager.Instance.OnPermissionAction = (bool value, string code) => {
             if (value)

@@ -268,6 +268,7 @@ public class Level1SpaPageViewController : BaseView
             lipMat.mainTexture = t;
             lip.gameObject.SetActive(false);
         }
+        www.Dispose();
     }
 
     private void OnDisable()

@@ -60,15 +60,13 @@ public class ToolIconButton : MonoBehaviour, IPointerClickHandler
             if (!UnlockManager.instance.GetSideIconUnlockStatus(this))
             {
 
-                GameObject lockimg = new GameObject("lockImg");
-
                 if (m_lockImg)
                 {
                     m_lockImg.gameObject.SetActive(true);
                 }
                 else
                 {
-                    m_lockImg = lockimg.AddComponent<Image>();
+                    m_lockImg = new GameObject("lockImg").AddComponent<Image>();
                     m_lockImg.raycastTarget = false;
                     m_lockImg.sprite = lockSprite as Sprite;
                     m_lockImg.material = unlockMat;
