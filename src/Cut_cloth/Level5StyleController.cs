@@ -30,13 +30,13 @@ public class Level5StyleController : MonoBehaviour
     {
 		bg.sprite = BasePageManager.loadedSprite["bg/popbg2.png"];
 		AudioManager.Instance.PlaySoundEffect("UI/pop_up_open");
-        TweenSettingsExtensions.SetDelay(container.DOScale(Vector3.one, 0.7f).SetEase(DG.Tweening.Ease.OutQuart), 0.5f);
+        container.DOScale(Vector3.one, 0.7f).SetEase(Ease.OutQuart).SetDelay(0.5f);
     }
 
     public void HideStyleUI()
     {
         AudioManager.Instance.PlaySoundEffect("UI/pop_up_close");
-        TweenSettingsExtensions.SetDelay(container.DOScale(Vector3.zero, 0.7f).SetEase(DG.Tweening.Ease.OutQuart), 0.5f).OnComplete(() =>
+        container.DOScale(Vector3.zero, 0.7f).SetEase(Ease.OutQuart).SetDelay(0.5f).OnComplete(() =>
         {
             Destroy(gameObject);
         });
@@ -160,8 +160,8 @@ public class Level5StyleController : MonoBehaviour
 
     public static Level5StyleController Show()
     {
-        GameObject prefab = Instantiate(Resources.Load<GameObject>("Style"));
-        Level5StyleController controller = prefab.GetComponent<Level5StyleController>();
+        GameObject instance = Instantiate(Resources.Load<GameObject>("Style"));
+        Level5StyleController controller = instance.GetComponent<Level5StyleController>();
         GameObject canvas = GameObject.FindGameObjectWithTag("Canvas");
 
         controller.transform.SetParent(canvas.transform);

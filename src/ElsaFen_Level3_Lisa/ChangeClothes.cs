@@ -9,8 +9,8 @@ public class ChangeClothes : ChangeSkin
 
 	private void Start()
     {	
-		int i = 9;
-		string url = ResManager.streamingAssetPath + "dress/necklace/" + i + ".png";
+		int necklaceIndex = 9;
+		string url = ResManager.streamingAssetPath + "dress/necklace/" + necklaceIndex + ".png";
 		StartCoroutine(LoadTexture(url, "切图/necklace1"));
 	}
 

@@ -56,7 +56,7 @@ public class Level6PageManager : GamePageManager
             talkUI.gameObject.SetActive(true);
 			jackAni.Play("Level6_1");
 			arrow2.gameObject.SetActive(true);
-			DG.Tweening.ShortcutExtensions46.DOText(text, "Hey Lisa, didn’t see you for 2 days. \nWhere have you been?", 2.5f, true, ScrambleMode.None, null);
+			text.DOText("Hey Lisa, didn’t see you for 2 days. \nWhere have you been?", 2.5f);
             m_skip = true;
             AudioManager.Instance.PlayMusic("Level6/jack1", 1.0f, false, false);
         }
@@ -67,7 +67,7 @@ public class Level6PageManager : GamePageManager
             AudioManager.Instance.StopMusicByPath("Level6/jack1");
             lisaAni.Play("Level6_1" + styleIndex);
             arrow1.gameObject.SetActive(true);
-            DG.Tweening.ShortcutExtensions46.DOText(text, "Where did I go? It’s not your business. At least not anymore! ", 4.5f, true, DG.Tweening.ScrambleMode.None, null);
+            text.DOText("Where did I go? It’s not your business. At least not anymore! ", 4.5f);
             m_skip = true;
             AudioManager.Instance.PlayMusic("Level6/lisa1", 1.0f, false, false);
         }
@@ -77,7 +77,7 @@ public class Level6PageManager : GamePageManager
             AudioManager.Instance.StopMusicByPath("Level6/lisa1");
             lisaAni.Play("Level6_2" + styleIndex);
             arrow1.gameObject.SetActive(true);
-            DG.Tweening.ShortcutExtensions46.DOText(text, "Jack, just letting you know. I am not \nyour girlfriend anymore!", 3.5f, true, DG.Tweening.ScrambleMode.None, null);
+            text.DOText("Jack, just letting you know. I am not \nyour girlfriend anymore!", 3.5f);
             m_skip = true;
             AudioManager.Instance.PlayMusic("Level6/lisa2", 1.0f, false, false);
         }
@@ -88,7 +88,7 @@ public class Level6PageManager : GamePageManager
             AudioManager.Instance.StopMusicByPath("Level6/lisa2");
             jackAni.Play("Level6_2");
             arrow2.gameObject.SetActive(true);
-            DG.Tweening.ShortcutExtensions46.DOText(text, "Are you breaking up with me?!!", 2f, true, DG.Tweening.ScrambleMode.None, null);
+            text.DOText("Are you breaking up with me?!!", 2f);
             m_skip = true;
             AudioManager.Instance.PlayMusic("Level6/jack2", 1.0f, false, false);
         }
@@ -98,7 +98,7 @@ public class Level6PageManager : GamePageManager
 			jackAni.Play("breathe");
 			AudioManager.Instance.StopMusicByPath("Level6/jack2");
 			arrow1.gameObject.SetActive(true);
-			DG.Tweening.ShortcutExtensions46.DOText(text, "Yes!! I am breaking up with you!! You \ncan go find Barbara now. Best \nwishes & GOOD! BYE!", 6.5f, true, DG.Tweening.ScrambleMode.None, null);
+			text.DOText("Yes!! I am breaking up with you!! You \ncan go find Barbara now. Best \nwishes & GOOD! BYE!", 6.5f);
 			m_skip = true;
             lisaAni.Play("Level6_3" + styleIndex);
 			AudioManager.Instance.PlayMusic("Level6/lisa3", 1.0f, false, false);
@@ -125,7 +125,7 @@ public class Level6PageManager : GamePageManager
         {
             AudioManager.Instance.PlaySoundEffect("UI/button_common");
             text.DOKill(false);
-			DG.Tweening.ShortcutExtensions46.DOText(text, " ", 0f, true, DG.Tweening.ScrambleMode.None, null);
+			text.DOText(" ", 0f);
 			m_skip = false;
             StopAllCoroutines();
 			StartCoroutine(ShowAnim());

@@ -140,14 +140,14 @@ public class PopupTests
             Wire(p, p, "container");
             Wire(p, p.container, "bg", "txtInfo");
         });
-        StoryBoardPopup board = StoryBoardPopup.ShowStoyBoard("bg/lisabg.png", "comm/rate/RateText1.png", "Sound/story1", 0.5f);
+        StoryBoardPopup board = StoryBoardPopup.ShowStoryBoard("bg/lisabg.png", "comm/rate/RateText1.png", "Sound/story1", 0.5f);
         Host.Step();
         Assert.True(Host.RunUntil(() => board.enabled, 2));
         Assert.Same(board.loadedTexture2D["bg/lisabg.png"], board.bg.texture);
         Assert.Equal(32f, board.txtInfo.rectTransform.sizeDelta.x);
         AudioSource voice = AudioManager.Instance.GetComponents<AudioSource>().Single(s => s.clip && s.clip.name == "story1");
         Assert.True(voice.isPlaying);
-        StoryBoardPopup second = StoryBoardPopup.ShowStoyBoard("bg/lisabg.png", "comm/rate/RateText1.png", "Sound/story2", 5);
+        StoryBoardPopup second = StoryBoardPopup.ShowStoryBoard("bg/lisabg.png", "comm/rate/RateText1.png", "Sound/story2", 5);
 
         Host.RunSeconds(0.55f);
         Assert.False(voice.isPlaying);

@@ -74,11 +74,11 @@ public class ConfirmPopUpController : MonoBehaviour
 		if (prefab)
 		{
 			Transform parent = GameObject.FindGameObjectWithTag("Canvas").transform;
-			RectTransform go = GameObject.Instantiate<RectTransform>(prefab);
-			go.SetParent(parent);
-			go.localScale = Vector3.one;
-			go.localPosition = Vector3.zero;
-			return go.GetComponent<ConfirmPopUpController>();
+			RectTransform popUp = GameObject.Instantiate<RectTransform>(prefab);
+			popUp.SetParent(parent);
+			popUp.localScale = Vector3.one;
+			popUp.localPosition = Vector3.zero;
+			return popUp.GetComponent<ConfirmPopUpController>();
 		}
 		return null;
 	}

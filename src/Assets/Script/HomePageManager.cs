@@ -48,8 +48,8 @@ public class HomePageManager : GamePageManager
 		girlMat2.mainTexture = BasePageManager.loadedTexture2D["animation/home/skeleton2.png"];
 		btnPlay.transform.localScale = Vector3.zero;
 		btnPlay.GetComponent<Button>().enabled = false;
-		float num = (float)Screen.width / (float)Screen.height;
-		if (num > 0.7f)
+		float aspectRatio = (float)Screen.width / Screen.height;
+		if (aspectRatio > 0.7f)
 		{
 			btnStore.DOAnchorPosY(160f, 0.1f);
 			btnRateus.DOAnchorPosY(160f, 0.1f);
@@ -115,11 +115,11 @@ public class HomePageManager : GamePageManager
 
 	private void OnDisable()
 	{
-		if ((bool)m_girlTex1 && (bool)girlMat1)
+		if (m_girlTex1 && girlMat1)
 		{
 			girlMat1.mainTexture = m_girlTex1;
 		}
-		if ((bool)m_girlTex2 && (bool)girlMat2)
+		if (m_girlTex2 && girlMat2)
 		{
 			girlMat2.mainTexture = m_girlTex2;
 		}
@@ -127,12 +127,11 @@ public class HomePageManager : GamePageManager
 
 	private void Update()
 	{
-		if (!(Loading.current != null))
+		if (Loading.current == null)
 		{
 			if (Input.GetKeyDown(KeyCode.Escape) && ConfirmPopUpController.instance == null)
 			{
-				ConfirmPopUpController confirmPopUpController = ConfirmPopUpController.CreateAlert();
-				confirmPopUpController.Show(ConfirmPopUpController.PopupType.Quit_Game, delegate(bool result)
+				ConfirmPopUpController.CreateAlert().Show(ConfirmPopUpController.PopupType.Quit_Game, delegate(bool result)
 				{
 					if (result)
 					{

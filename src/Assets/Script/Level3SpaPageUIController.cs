@@ -163,19 +163,19 @@ public class Level3SpaPageUIController : MonoBehaviour
         drager.OnTweenOverAction -= Tool2Back;
         drager.OnTweenOverAction += Tool2Back;
 
-        var paper = drager.transform.Find("Gai") as RectTransform;
+        var gai = drager.transform.Find("Gai") as RectTransform;
 
-        paper.DOKill();
-        paper.anchoredPosition = new Vector2(paper.anchoredPosition.x, 17);
-        paper.DOAnchorPosY(-21f, 0.3f).SetEase(Ease.InBack);
+        gai.DOKill();
+        gai.anchoredPosition = new Vector2(gai.anchoredPosition.x, 17);
+        gai.DOAnchorPosY(-21f, 0.3f).SetEase(Ease.InBack);
     }
 
     private void Tool2Back(UGUIDrag drager)
     {
-        var paper = drager.transform.Find("Gai") as RectTransform;
-        paper.DOKill();
-        paper.anchoredPosition = new Vector2(paper.anchoredPosition.x, -21);
-        paper.DOAnchorPosY(17f, 0.3f).SetEase(Ease.OutBack);
+        var gai = drager.transform.Find("Gai") as RectTransform;
+        gai.DOKill();
+        gai.anchoredPosition = new Vector2(gai.anchoredPosition.x, -21);
+        gai.DOAnchorPosY(17f, 0.3f).SetEase(Ease.OutBack);
     }
 
 

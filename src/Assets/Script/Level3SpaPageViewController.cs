@@ -146,8 +146,8 @@ public class Level3SpaPageViewController : BaseView
 			m_hairShowIndex--;
 			if (m_hairShowIndex > 0)
 			{
-			string name1 = "spa/Bhair_0" + m_hairShowIndex + ".png";
-			StartCoroutine(LoadSpriteAndReplace(name1, hair, null));
+			string hairPath = "spa/Bhair_0" + m_hairShowIndex + ".png";
+			StartCoroutine(LoadSpriteAndReplace(hairPath, hair, null));
                 AudioManager.Instance.PlaySoundEffect("UI/shiny", 1f, 0f);
 			if (m_hairShowIndex == 1)
 			{
@@ -194,28 +194,28 @@ public class Level3SpaPageViewController : BaseView
                     water.SetParent(this.transform);
                     water.localScale = Vector3.one;
                     water.position = tool.drager.triggerPos.position;
-                    var r1 = water.GetComponent<SpriteRenderer>();
-                    r1.color = new Color(1, 1, 1, 0);
+                    var waterRenderer = water.GetComponent<SpriteRenderer>();
+                    waterRenderer.color = new Color(1, 1, 1, 0);
 
-                    var qrr = DOTween.Sequence();
-                    qrr.Append(r1.DOFade(1, 0.2f));
-                    qrr.AppendInterval(0.6f);
-                    qrr.Append(r1.DOFade(0, 0.2f));
-                    qrr.Play();
+                    var waterSeq = DOTween.Sequence();
+                    waterSeq.Append(waterRenderer.DOFade(1, 0.2f));
+                    waterSeq.AppendInterval(0.6f);
+                    waterSeq.Append(waterRenderer.DOFade(0, 0.2f));
+                    waterSeq.Play();
                     AudioManager.Instance.PlaySoundEffect("Tool/waterDrop", 1f, 0f);
 
                    water.DOMove(tool.currentCollider.transform.position, 1f).OnComplete(() =>
                         {
-                            var r = tool.currentCollider.GetComponent<SpriteRenderer>();
-                            var q = DOTween.Sequence();
-                            q.Append(r.DOFade(0.5f, 0.2f));
-                            q.AppendInterval(0.6f);
-                            q.Append(r.DOFade(0, 0.2f));
-                            q.Play();
+                            var eyeRenderer = tool.currentCollider.GetComponent<SpriteRenderer>();
+                            var eyeSeq = DOTween.Sequence();
+                            eyeSeq.Append(eyeRenderer.DOFade(0.5f, 0.2f));
+                            eyeSeq.AppendInterval(0.6f);
+                            eyeSeq.Append(eyeRenderer.DOFade(0, 0.2f));
+                            eyeSeq.Play();
                             tool.currentCollider.transform.Find("EyeRed").GetComponent<SpriteRenderer>().DOFade(0, 0.6f).SetDelay(0.2f);
 
                             //red done, res reset, clear eye
-                            q.OnComplete(() =>
+                            eyeSeq.OnComplete(() =>
                             {
                                 Level3SpaPageManager.Instance.togetherParticle.transform.position = tool.currentCollider.transform.position;
                                 Level3SpaPageManager.Instance.togetherParticle.Play();

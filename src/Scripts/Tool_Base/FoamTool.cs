@@ -73,7 +73,7 @@ public class FoamTool : BaseTool {
 
         if(!keepStatus) {
             for(int i = 0; i < foamAddContainer.childCount; i++) {
-                RemoveFoarmAnim(foamAddContainer.GetChild(i));
+                RemoveFoamAnim(foamAddContainer.GetChild(i));
             }
             if(BaseTool.currentTool != null && (BaseTool.currentTool as FoamTool) != null) {
                 BaseTool.currentTool = null;
@@ -93,7 +93,7 @@ public class FoamTool : BaseTool {
             Vector2 p = foamZonePoints[i];
             string pointKey = p.x + "-" + p.y;
             if(!foamsDictionary.ContainsKey(pointKey) && Vector2.Distance(localGridPosition,p) < checkData.gridSize.x*0.01f) {
-                Transform foam = (Transform)Instantiate(foamPrefab);
+                Transform foam = Instantiate(foamPrefab);
                 foam.parent = foamAddContainer;
                 foam.localScale = Vector3.zero;
                 foam.localPosition = new Vector3(p.x+Random.Range(-randomOffset, randomOffset), 
@@ -107,7 +107,7 @@ public class FoamTool : BaseTool {
                     AudioManager.Instance.PlaySoundEffect(addFoamSoundPath);
                 }
 
-                float percent = (float) foamsDictionary.Count / (float)checkData.checkPoints.Count;
+                float percent = (float) foamsDictionary.Count / checkData.checkPoints.Count;
 
                 completePecent = percent/addFoamCompleteRate;
                 if(!m_isComplete && percent >= addFoamCompleteRate) {
@@ -126,13 +126,13 @@ public class FoamTool : BaseTool {
             Vector2 p = foamZonePoints[i];
             string pointKey = p.x + "-" + p.y;
             if(foamsDictionary.ContainsKey(pointKey) && Vector2.Distance(localGridPosition, p) < radius) {
-                RemoveFoarmAnim(foamsDictionary[pointKey]);
+                RemoveFoamAnim(foamsDictionary[pointKey]);
                 foamsDictionary.Remove(pointKey);
             }
         }
     }
 
-    private void RemoveFoarmAnim(Transform foam) {
+    private void RemoveFoamAnim(Transform foam) {
         if(removeFoamSound) {
             AudioManager.Instance.PlaySoundEffect(removeFoamSound);
         } else if(!string.IsNullOrEmpty(removeFoamSoundPath)) {

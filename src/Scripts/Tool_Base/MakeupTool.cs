@@ -43,10 +43,10 @@ public class MakeupTool : BaseTool {
             if(painterCanvas.paintType == RenderTexturePainter.PaintType.Earaser) {
                 int w = painterCanvas.sourceTexture.width;
                 int h = painterCanvas.sourceTexture.height;
-                Texture2D tetemp = new Texture2D(w, h, TextureFormat.ARGB32, false);
+                Texture2D tempTex = new Texture2D(w, h, TextureFormat.ARGB32, false);
                 // 设置wrapMode: TextureWrapMode.Clamp
-                tetemp.wrapMode = TextureWrapMode.Clamp;
-                painterCanvas.sourceTexture = tetemp;
+                tempTex.wrapMode = TextureWrapMode.Clamp;
+                painterCanvas.sourceTexture = tempTex;
             }
 
             painterCanvas.Init();
@@ -79,10 +79,10 @@ public class MakeupTool : BaseTool {
                 if(painterCanvas2.paintType == RenderTexturePainter.PaintType.Earaser) {
                     int w = painterCanvas2.sourceTexture.width;
                     int h = painterCanvas2.sourceTexture.height;
-                    Texture2D tetemp = new Texture2D(w, h, TextureFormat.ARGB32, false);
+                    Texture2D tempTex = new Texture2D(w, h, TextureFormat.ARGB32, false);
                     // 设置wrapMode: TextureWrapMode.Clamp
-                    tetemp.wrapMode = TextureWrapMode.Clamp;
-                    painterCanvas2.sourceTexture = tetemp;
+                    tempTex.wrapMode = TextureWrapMode.Clamp;
+                    painterCanvas2.sourceTexture = tempTex;
                 }
 
                 painterCanvas2.Init();

@@ -129,7 +129,7 @@ public class SpriteFoamTool : MonoBehaviour {
 				string key = checkPointPos.x + "-" + checkPointPos.y;
 				if(!foamsDictionary.ContainsKey(key) && Vector2.Distance(pos,checkPointPos)< m_checkData.gridSize.x*0.01f){
 					// 可以粘贴
-					Transform foam = Instantiate(foamPrefab) as Transform;
+					Transform foam = Instantiate(foamPrefab);
 					foam.parent = foamAddContainer;
 					foam.localScale = Vector3.zero;
 					foam.localPosition = new Vector3(checkPointPos.x + Random.Range(-randomOffset,randomOffset),
@@ -178,7 +178,7 @@ public class SpriteFoamTool : MonoBehaviour {
 			Vector2 checkPointPos = foamZonePoints[i];
 			string key = checkPointPos.x + "-" + checkPointPos.y;
 			if(foamsDictionary.ContainsKey(key) && Vector2.Distance(pos,checkPointPos)< radius){
-				RemoveFoarmAnim(foamsDictionary[key]);
+				RemoveFoamAnim(foamsDictionary[key]);
 				foamsDictionary.Remove(key);
 			}
 		}
@@ -188,7 +188,7 @@ public class SpriteFoamTool : MonoBehaviour {
 		}
 	}
 
-	private void RemoveFoarmAnim (Transform foam)
+	private void RemoveFoamAnim (Transform foam)
 	{
 		if(!string.IsNullOrEmpty(removeFoamSoundPath)){
 			AudioManager.Instance.PlaySoundEffect(removeFoamSoundPath);

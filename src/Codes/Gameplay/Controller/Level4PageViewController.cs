@@ -392,7 +392,7 @@ public class Level4PageViewController:BaseView
     void OnTool4Back(UGUIDrag drager)
     {
         drager.OnTweenOverAction -= OnTool4Back;
-        GameObject tool = drager.transform.parent.Find("Tool4").gameObject; ;
+        GameObject tool = drager.transform.parent.Find("Tool4").gameObject;
         tool.SetActive(true);
         drager.gameObject.SetActive(false);
     }
@@ -472,8 +472,8 @@ public class Level4PageViewController:BaseView
                 GameObject.DestroyImmediate(sr.sprite.texture, false);
                 GameObject.DestroyImmediate(sr.sprite, false);
             }
-            Texture2D nw = www.textureNonReadable;
-            sr.sprite = Sprite.Create(nw, new Rect(0, 0, nw.width, nw.height), Vector2.one * 0.5f, 100);
+            Texture2D tex = www.textureNonReadable;
+            sr.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), Vector2.one * 0.5f, 100);
         }
         if (callBack != null) callBack();
         www.Dispose();

@@ -21,21 +21,21 @@ public class FoamCleanTool : BaseTool {
 
     protected override void OnDragTool(UGUIDrag drag, PointerEventData eventData) {
         base.OnDragTool(drag, eventData);
-        int fc = 0;
+        int foamCountBefore = 0;
         for(int i = 0; i < foamTools.Length; i++) {
-            fc += foamTools[i].foamCount;
+            foamCountBefore += foamTools[i].foamCount;
         }
 
         for(int i = 0; i < foamTools.Length; i++) {
             foamTools[i].RemoveFoam(m_drag.triggerPos.position, drag.triggerRadius);
         }
 
-        int fc2 = 0;
+        int foamCountAfter = 0;
         for(int i = 0; i < foamTools.Length; i++) {
-            fc2 += foamTools[i].foamCount;
+            foamCountAfter += foamTools[i].foamCount;
         }
 
-        if(fc > 0 && fc2 == 0) {
+        if(foamCountBefore > 0 && foamCountAfter == 0) {
             onCleanComplete.Invoke();
         }
     }

@@ -13,22 +13,22 @@ public class ChangeSkin : MonoBehaviour {
 
 	public Sprite sprite2;
 
-	Texture2D t;
-	Texture2D t2;
+	Texture2D texture1;
+	Texture2D texture2;
 
 	IEnumerator Start(){
 		yield return new WaitForSeconds (1f);
-		t = sprite1.texture;
-		t2 = sprite2.texture;
+		texture1 = sprite1.texture;
+		texture2 = sprite2.texture;
 		yield return new WaitForSeconds (1f);
 
-		Material m = CreateRegionAttachmentByTexture(anim1.skeleton.FindSlot ("切图/necklace1"), t);
+		Material m = CreateRegionAttachmentByTexture(anim1.skeleton.FindSlot ("切图/necklace1"), texture1);
 		yield return new WaitForSeconds (1f);
         if (m.mainTexture)
         {
             DestroyImmediate(m.mainTexture, false);
         }
-		m.mainTexture = t2;
+		m.mainTexture = texture2;
        
     }
 

@@ -9,7 +9,7 @@ public class EyeFollowMouse : MonoBehaviour {
 
     public float backDamp = 10;
 
-    private Vector3 m_Pos;
+    private Vector3 m_OriginPos;
 
     private float m_MinX;
 
@@ -20,12 +20,12 @@ public class EyeFollowMouse : MonoBehaviour {
     private float m_MaxY;
 	// Use this for initialization
 	void Start () {
-        m_Pos = transform.localPosition;
+        m_OriginPos = transform.localPosition;
 
-        m_MaxX = m_Pos.x + radiusX;
-        m_MaxY = m_Pos.y + radiusY;
-        m_MinX = m_Pos.x - radiusX;
-        m_MinY = m_Pos.y - radiusY;
+        m_MaxX = m_OriginPos.x + radiusX;
+        m_MaxY = m_OriginPos.y + radiusY;
+        m_MinX = m_OriginPos.x - radiusX;
+        m_MinY = m_OriginPos.y - radiusY;
 
 
 	}
@@ -44,7 +44,7 @@ public class EyeFollowMouse : MonoBehaviour {
 
         } else
         {
-            transform.localPosition = Vector3.Lerp(transform.localPosition, m_Pos, backDamp * Time.deltaTime);
+            transform.localPosition = Vector3.Lerp(transform.localPosition, m_OriginPos, backDamp * Time.deltaTime);
         }
 	}
 }

@@ -41,8 +41,7 @@ public class ScenLockedController : MonoBehaviour
 
     void ShowVideoAlert()
     {
-        var pName = "MiniIapPopup";
-        var tsf = GameObject.Instantiate(Resources.Load<Transform>(pName));
+        var tsf = GameObject.Instantiate(Resources.Load<Transform>("MiniIapPopup"));
         tsf.SetParent(transform.parent);
         tsf.localScale = Vector3.one * 0.75f;
         tsf.localPosition = Vector3.zero;

@@ -41,16 +41,16 @@ public class ScreenShotPopUP : MonoBehaviour
         yield return new WaitForEndOfFrame();
 
         //查看屏幕比例
-        var radio1 = (float)Screen.width / (float)Screen.height;
-        var radio2 = 0.6792453f;
-        if (radio1 >= radio2)
+        var screenRatio = (float)Screen.width / Screen.height;
+        var captureRatio = 0.6792453f;
+        if (screenRatio >= captureRatio)
         {
-            var distance = Screen.height * (radio1 - radio2);
+            var distance = Screen.height * (screenRatio - captureRatio);
             m_rect = new Rect(distance, 0, Screen.width - distance, Screen.height);
         }
         else
         {
-            var distance = Screen.height * (radio2 - radio1) / radio2;
+            var distance = Screen.height * (captureRatio - screenRatio) / captureRatio;
             m_rect = new Rect(0, distance, Screen.width, Screen.height - distance);
         }
 

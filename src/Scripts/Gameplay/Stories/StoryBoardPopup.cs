@@ -58,13 +58,13 @@ public class StoryBoardPopup : BasePopUp
         Invoke("Close", soundTime);
     }
 
-    public static StoryBoardPopup ShowStoyBoard(string bgurl, string txtInfoUrl, string sounds, float soundTime)
+    public static StoryBoardPopup ShowStoryBoard(string bgurl, string txtInfoUrl, string sound, float soundTime)
     {
         var p = Show<StoryBoardPopup>("StoryBoardPopup");
 
         p.bgUrl = bgurl;
         p.txtInfoUrl = txtInfoUrl;
-        p.sound = sounds;
+        p.sound = sound;
         p.soundTime = soundTime;
 
         return p;

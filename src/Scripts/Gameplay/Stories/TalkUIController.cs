@@ -285,22 +285,22 @@ public class TalkUIController : MonoBehaviour
     /// <summary>
     /// 加载sprite并且替换
     /// </summary>
-    protected IEnumerator LoadSpriteAndReplace(string url, Image sr, System.Action<Texture2D> callBack = null)
+    protected IEnumerator LoadSpriteAndReplace(string url, Image img, System.Action<Texture2D> callBack = null)
     {
         WWW www = new WWW(ResManager.streamingAssetPath + url);
         yield return www;
         if (www.isDone)
         {
-            if (sr)
+            if (img)
             {
-                if (sr.sprite && !sr.sprite.packed && sr.sprite.texture)
+                if (img.sprite && !img.sprite.packed && img.sprite.texture)
                 {
-                    DestroyImmediate(sr.sprite.texture, false);
-                    DestroyImmediate(sr.sprite, false);
+                    DestroyImmediate(img.sprite.texture, false);
+                    DestroyImmediate(img.sprite, false);
                 }
                 else
                 {
-                    sr.sprite = null;
+                    img.sprite = null;
                 }
             }
 
@@ -309,10 +309,10 @@ public class TalkUIController : MonoBehaviour
                 Texture2D t = www.textureNonReadable;
 
                 t.wrapMode = TextureWrapMode.Repeat;
-                if (sr)
+                if (img)
                 {
-                    sr.sprite = Sprite.Create(t, new Rect(0, 0, t.width, t.height), Vector2.one * 0.5f);
-                    sr.SetNativeSize();
+                    img.sprite = Sprite.Create(t, new Rect(0, 0, t.width, t.height), Vector2.one * 0.5f);
+                    img.SetNativeSize();
                 }
                 t.name = url;
 

@@ -30,8 +30,8 @@ public class Level5PageUIController : MonoBehaviour
     int m_MeasureStep = 0;
     int m_tick = 200;
 
-    bool m_musicFlag3 = false;
-    int m_musicFlag2 = 0;
+    bool m_yesCorrectPlayed = false;
+    int m_plateToggleCount = 0;
 
     void Awake()
     {
@@ -270,11 +270,11 @@ public class Level5PageUIController : MonoBehaviour
             PlateUI.DOScale(Vector3.one, 0.7f).SetDelay(0.5f).SetEase(Ease.OutQuart);
         m_isPlate = !m_isPlate;
 
-        if (m_musicFlag2 == 2)
+        if (m_plateToggleCount == 2)
         {
             AudioManager.Instance.PlayMusic("Level5/Wonderful");
         }
-        m_musicFlag2++;
+        m_plateToggleCount++;
     }
 
     public void Tool1ShowAnim(UGUIDrag drager)
@@ -319,10 +319,10 @@ public class Level5PageUIController : MonoBehaviour
 
     public void OnHoverMeasure(CollisionTriggerTool tool)
     {
-        if (m_musicFlag3 == false)
+        if (m_yesCorrectPlayed == false)
         {
             AudioManager.Instance.PlayMusic("Level5/Yes, correct");
-            m_musicFlag3 = true;
+            m_yesCorrectPlayed = true;
         }
         else
         {
@@ -375,9 +375,7 @@ public class Level5PageUIController : MonoBehaviour
 
         if (m_tick == 0)
         {
-            Vector3 f_vec2 = Vector3.right;
-            Vector3 f_vec3 = pos2 - pos1;
-            tapeHead.rotation = Quaternion.FromToRotation(f_vec2, f_vec3);
+            tapeHead.rotation = Quaternion.FromToRotation(Vector3.right, pos2 - pos1);
             tapeBox.rotation = tapeHead.rotation;
         }
 
@@ -398,8 +396,8 @@ public class Level5PageUIController : MonoBehaviour
 
         BlockLayer.Remove(0);
 
-        var go = Level5StyleController.Show();
-        go.ShowStyleUI();
+        var styleController = Level5StyleController.Show();
+        styleController.ShowStyleUI();
     }
 
     IEnumerator HoverStyleBack(CollisionTriggerTool tool)
@@ -429,8 +427,8 @@ public class Level5PageUIController : MonoBehaviour
 
         BlockLayer.Remove(0);
 
-        var go = Level5ClothController.Show();
-        go.ShowClothUI();
+        var clothController = Level5ClothController.Show();
+        clothController.ShowClothUI();
     }
 
     IEnumerator HoverClothBack(CollisionTriggerTool tool)

@@ -39,7 +39,7 @@ public class Level5PageViewController : BaseView
         }
         iconButton[index - 1].transform.parent.Find("select").gameObject.SetActive(true);
         m_SelectIndex = index;
-        string str = ResManager.streamingAssetPath + "dress/" + m_Toolname[m_TypeIndex] + "/" + index + ".png";
+        string url = ResManager.streamingAssetPath + "dress/" + m_Toolname[m_TypeIndex] + "/" + index + ".png";
         if (m_TypeIndex == 0 && !Level5PageManager.Instance.STEP_4)
         {
             Level5PageManager.Instance.quanpingParticle.Play();
@@ -67,7 +67,7 @@ public class Level5PageViewController : BaseView
 
             AudioManager.Instance.PlaySoundEffect("UI/magic", 1, 0);
         }
-        StartCoroutine(LoadTexture(str, shin[m_TypeIndex]));
+        StartCoroutine(LoadTexture(url, shin[m_TypeIndex]));
     }
 
     public void OnRefreshButton(int index)

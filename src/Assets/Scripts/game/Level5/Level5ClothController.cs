@@ -88,8 +88,8 @@ public class Level5ClothController : MonoBehaviour
     {
         var go = Instantiate(Resources.Load<GameObject>("Cloth"));
         var script = go.GetComponent<Level5ClothController>();
-        GameObject Canvas = GameObject.FindGameObjectWithTag("Canvas");
-        script.transform.SetParent(Canvas.transform);
+        GameObject canvas = GameObject.FindGameObjectWithTag("Canvas");
+        script.transform.SetParent(canvas.transform);
         script.transform.localScale = Vector3.one;
         script.transform.localPosition = Vector3.zero;
         return script;

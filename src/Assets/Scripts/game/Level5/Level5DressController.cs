@@ -19,8 +19,8 @@ public class Level5DressController : MonoBehaviour
     {
         var go = Instantiate(Resources.Load<GameObject>("Dress"));
         var script = go.GetComponent<Level5DressController>();
-        GameObject Canvas = GameObject.FindGameObjectWithTag("Player");
-        script.transform.SetParent(Canvas.transform);
+        GameObject player = GameObject.FindGameObjectWithTag("Player");
+        script.transform.SetParent(player.transform);
         script.transform.localScale = Vector3.one;
         script.transform.localPosition = Vector3.zero;
         return script;

@@ -68,7 +68,7 @@ public class ToolIconButton : MonoBehaviour, IPointerClickHandler
                 {
                     m_lockImg = new GameObject("lockImg").AddComponent<Image>();
                     m_lockImg.raycastTarget = false;
-                    m_lockImg.sprite = lockSprite as Sprite;
+                    m_lockImg.sprite = lockSprite;
                     m_lockImg.material = unlockMat;
                     m_lockImg.rectTransform.SetParent(this.transform);
                     m_lockImg.transform.localPosition = new Vector3(lockImgPos.x, lockImgPos.y, -0.01f);
