@@ -24,7 +24,7 @@ public class GameTipPopUpController : MonoBehaviour
 
 	public void Show(string tip, Action callBack)
 	{
-		Messenger.DispatchEvent("event_popup");
+		Messenger.DispatchEvent(GameManager.EVENT_POPUP);
 		word.text = tip;
 		mask.DOFade(0.5f, 0.25f);
 		AudioManager.Instance.PlaySoundEffect("UI/pop_up_open");

@@ -20,7 +20,7 @@ public class ProgressBar : MonoBehaviour
 			if (lights.anchoredPosition.x >= 269)
 			{
 				DOTween.Kill(lights);
-				lights.anchoredPosition = new Vector2(-270, lights.anchoredPosition.y);
+				lights.anchoredPosition = new Vector2(-Light_POS, lights.anchoredPosition.y);
 				lights.DOAnchorPosX(Light_POS, 0.5f).SetDelay(1);
 			}
 			DOTween.Kill(bar);

@@ -37,8 +37,6 @@ public class HomePageManager : GamePageManager
 
 	private Texture m_girlTex2;
 
-	private static Action<bool> fi;
-
 	protected override void Init()
 	{
 		m_girlTex1 = girlMat1.mainTexture;

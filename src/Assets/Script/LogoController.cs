@@ -2,27 +2,27 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
-public class LogoController : MonoBehaviour, IPointerClickHandler, IEventSystemHandler
+public class LogoController : MonoBehaviour, IPointerClickHandler
 {
-	private float m_sc;
+	private float m_scale;
 
 	private void Start()
 	{
-		m_sc = base.transform.localScale.x;
+		m_scale = transform.localScale.x;
 	}
 
 	public void OnPointerClick(PointerEventData eventData)
 	{
-		base.enabled = false;
+		enabled = false;
 		AudioManager.Instance.PlayMusic("Home/breakup", 1f);
 		Sequence sequence = DOTween.Sequence();
-		sequence.Append(base.transform.DOScale(new Vector3(m_sc + 0.05f, m_sc - 0.05f, 1f), 0.15f));
-		sequence.Append(base.transform.DOScale(new Vector3(m_sc - 0.05f, m_sc + 0.05f, 1f), 0.2f));
-		sequence.Append(base.transform.DOScale(new Vector3(m_sc, m_sc, 1f), 0.15f));
+		sequence.Append(transform.DOScale(new Vector3(m_scale + 0.05f, m_scale - 0.05f, 1f), 0.15f));
+		sequence.Append(transform.DOScale(new Vector3(m_scale - 0.05f, m_scale + 0.05f, 1f), 0.2f));
+		sequence.Append(transform.DOScale(new Vector3(m_scale, m_scale, 1f), 0.15f));
 		sequence.Play();
 		sequence.OnComplete(delegate
 		{
-			base.enabled = true;
+			enabled = true;
 		});
 	}
 }

@@ -36,7 +36,7 @@ public class ScenLockedController : MonoBehaviour
         yield return new WaitForSeconds(0.25f);
         ShowVideoAlert();
         lockBtn.GetComponent<Button>().enabled = true;
-        Messenger.AddListener("event_unlock_level", Remove);
+        Messenger.AddListener(GameManager.EVENT_UNLOCK_LEVEL, Remove);
     }
 
     void ShowVideoAlert()
@@ -80,7 +80,7 @@ public class ScenLockedController : MonoBehaviour
     public void Remove()
     {
         AudioManager.Instance.PlaySoundEffect("UI/KeyUnlock");
-        Messenger.RemoveListener("event_unlock_level", Remove);
+        Messenger.RemoveListener(GameManager.EVENT_UNLOCK_LEVEL, Remove);
         enabled = false;
         m_yoyoTween.Kill();
         m_yoyoTween = null;
