@@ -276,6 +276,7 @@ namespace UnityEngine
 
         public void StopCoroutine(IEnumerator routine)
         {
+            if (routine == null) throw new NullReferenceException("routine is null");
             foreach (Coroutine co in m_coroutines.ToArray()) if (co.Root == routine) co.Stop();
         }
         public void StopAllCoroutines()

@@ -15,14 +15,16 @@ public class CreamTool : ScribbleTool {
 
     private void OnToolEnd() {
         m_isCream = false;
-        StopCoroutine(m_fadeOut);
+        if (m_fadeOut != null)
+            StopCoroutine(m_fadeOut);
         StartCoroutine(m_fadeOut = FadeOut());
     }
 
     private void OnToolStart() {
         if (painterCanvas.isInited) {
             m_isCream = true;
-            StopCoroutine(m_fadeOut);
+            if (m_fadeOut != null)
+                StopCoroutine(m_fadeOut);
             painterCanvas.ResetCanvas();
             painterCanvas.canvasAlpha = 1;
         }
